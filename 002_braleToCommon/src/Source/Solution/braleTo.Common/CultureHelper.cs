@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace braleTo.Common.Culture
+{
+    public class CultureHelper
+    {
+        private static readonly List<string> SngCultures = new List<string>
+        {
+            "RU",
+            "UA",
+            "AZ",
+            "BY",
+            "KZ",
+            "UZ"
+        };
+
+        public static bool IsSng()
+        {
+            var res = false;
+
+            var currentCulture = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
+
+            if (!string.IsNullOrEmpty(currentCulture) &&
+                SngCultures.Contains(currentCulture.ToUpperInvariant()))
+            {
+                res = true;
+            }
+
+            return res;
+        }
+    }
+}

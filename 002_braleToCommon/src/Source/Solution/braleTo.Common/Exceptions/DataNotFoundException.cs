@@ -1,0 +1,14 @@
+using System;
+
+namespace braleTo.Common.Exceptions
+{
+    public class DataNotFoundException : Exception
+    {
+        public DataNotFoundException(string dataKey)
+        {
+            DataKey = dataKey;
+        }
+
+        public string DataKey { get; set; }
+    }
+}

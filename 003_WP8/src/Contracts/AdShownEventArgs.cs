@@ -1,0 +1,11 @@
+using System;
+using System.Windows;
+
+namespace braleTo.Common.Ads.Contracts
+{
+    public class AdShownEventArgs: EventArgs
+    {
+        public string AdType { get; set; }
+        public FrameworkElement AdControl { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace braleTo.QuestionAction.ViewModels
+{
+    public class PlaceDescription
+    {
+        public string PlayerNames { get; set; }
+
+        public int? Points { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using braleTo.QuestionAction.Contracts.Entities.Tasks;
+
+namespace braleTo.QuestionAction.GameLogics
+{
+    public interface ITaskPointsClarifier
+    {
+        int ClarifyTaskPoints(Task task);
+    }
+}

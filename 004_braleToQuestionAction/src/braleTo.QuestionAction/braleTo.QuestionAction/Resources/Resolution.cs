@@ -1,0 +1,9 @@
+namespace braleTo.QuestionAction.Resources
+{
+    public enum Resolution
+    {
+        WVGA,
+        WXGA,
+        HD720p
+    }
+}

@@ -1,0 +1,7 @@
+namespace braleTo.QuestionAction.ViewModels
+{
+    public interface IRefreshableViewModel
+    {
+        void Refresh();
+    }
+}

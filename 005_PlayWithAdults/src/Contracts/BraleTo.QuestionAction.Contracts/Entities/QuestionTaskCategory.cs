@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace braleTo.QuestionAction.Contracts.Entities.Tasks
+{
+	[DataContract]
+	public enum QuestionTaskCategory
+	{
+		[EnumMember]
+		Misc
+	}
+}

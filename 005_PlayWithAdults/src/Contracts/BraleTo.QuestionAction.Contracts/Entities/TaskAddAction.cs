@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace braleTo.QuestionAction.Contracts.Entities.Tasks
+{
+	[DataContract]
+	public enum TaskAddAction
+	{
+		ReUpload,
+		UploadIfNotExists,
+		AddToExisting
+	}
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace braleTo.QuestionAction.Contracts.Entities.Settings
+{
+    [DataContract]
+    public class PointsWithTimeLimitSettings
+    {
+        [DataMember]
+        public int GameTimeLimitMinutes { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace braleTo.QuestionAction.Contracts.Entities.Settings
+{
+    [DataContract]
+    public class SurvivalGameTypeSettings
+    {
+        [DataMember]
+        public int MaxSkipsPerPlayer { get; set; }
+    }
+}
