@@ -154,7 +154,7 @@ namespace braleTo.QuestionAction.Core.Repositories
             foreach (string taskPackageCode in TaskPackageCodes)
             {
                 var existingTaskPackage = StorageAccessor.GetData<TaskPackage>(taskPackageCode, false);
-                if (taskAddAction == TaskAddAction.ResetExisting || (existingTaskPackage == null && taskAddAction == TaskAddAction.UpdateOnly))
+                if (taskAddAction == TaskAddAction.ReUpload || (existingTaskPackage == null && taskAddAction == TaskAddAction.UploadIfNotExists))
                 {
                     var defaultTaskpackage = defaultTaskpackages.SingleOrDefault(x => x.Code.Equals(taskPackageCode, StringComparison.OrdinalIgnoreCase));
                     if (defaultTaskpackage != null)
@@ -162,7 +162,7 @@ namespace braleTo.QuestionAction.Core.Repositories
                         StorageAccessor.AddOrUpdate(taskPackageCode, defaultTaskpackage);
                     }
                 }
-                else if (taskAddAction == TaskAddAction.UpdateOnly && existingTaskPackage != null)  //keep modified task visibility
+                else if (taskAddAction == TaskAddAction.UploadIfNotExists && existingTaskPackage != null)  //keep modified task visibility
                 {
                     var newTaskPackage = defaultTaskpackages.SingleOrDefault(x => x.Code.Equals(taskPackageCode, StringComparison.OrdinalIgnoreCase));
                     if (newTaskPackage != null && newTaskPackage.Version > existingTaskPackage.Version)

@@ -53,11 +53,11 @@ namespace braleTo.QuestionAction.Core.TaskPackages
                     {
                         if (attr.Value.Equals("a", StringComparison.OrdinalIgnoreCase)) //tt="a" - special type
                         {
-                            task.TaskType = TaskType.PersonalDareTruth;
+                            task.TaskType = TaskType.Action;
                         }
                         else
                         {
-                            task.TaskType = TaskType.Answer;
+                            task.TaskType = TaskType.Question;
                         }
                     }
 
@@ -99,15 +99,15 @@ namespace braleTo.QuestionAction.Core.TaskPackages
                     {
                         if (attr.Value.Equals("A", StringComparison.OrdinalIgnoreCase))
                         {
-                            task.TaskObject = TaskObject.Any;
+                            task.TaskObject = TaskObject.Dynamic;
                         }
                         else if (attr.Value.Equals("X", StringComparison.OrdinalIgnoreCase))
                         {
-                            task.TaskObject = TaskObject.LeftBig;
+                            task.TaskObject = TaskObject.OppositeGender;
                         }
                         else if (attr.Value.Equals("Y", StringComparison.OrdinalIgnoreCase))
                         {
-                            task.TaskObject = TaskObject.RightSmall;
+                            task.TaskObject = TaskObject.SameGender;
                         }
                     }
                     tasks.Add(task);
