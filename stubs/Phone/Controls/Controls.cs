@@ -1,0 +1,202 @@
+// Stand-in for Silverlight's System.Windows.Controls base controls: Control, ContentControl,
+// UserControl, Panel (its Children are the element tree), Grid, StackPanel, Canvas, Border and
+// Page. Properties are kept; no layout or rendering is done.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows.Media;
+
+namespace System.Windows.Controls
+{
+    public enum Orientation { Vertical, Horizontal }
+
+    public class Control : FrameworkElement
+    {
+        public static readonly DependencyProperty IsEnabledProperty =
+            DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
+
+        public bool IsEnabled
+        {
+            get { return (bool)GetValue(IsEnabledProperty); }
+            set { SetValue(IsEnabledProperty, value); }
+        }
+
+        public Brush Background { get; set; }
+        public Brush Foreground { get; set; }
+        public Brush BorderBrush { get; set; }
+        public Thickness BorderThickness { get; set; }
+        public Thickness Padding { get; set; }
+        public double FontSize { get; set; }
+        public ControlTemplate Template { get; set; }
+        public HorizontalAlignment HorizontalContentAlignment { get; set; }
+        public VerticalAlignment VerticalContentAlignment { get; set; }
+    }
+
+    public class ContentControl : Control
+    {
+        public static readonly DependencyProperty ContentProperty =
+            DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(OnContentChanged));
+
+        public object Content
+        {
+            get { return GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
+        }
+
+        private static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var c = (ContentControl)d;
+            c.Detach(e.OldValue as UIElement);
+            c.Attach(e.NewValue as UIElement);
+        }
+
+        internal override IEnumerable<UIElement> TreeChildren
+        {
+            get { if (Content is UIElement) yield return (UIElement)Content; }
+        }
+    }
+
+    public class UserControl : ContentControl { }
+
+    public class Page : UserControl { }
+
+    /// <summary>The children of a panel: adding or removing one puts it into or out of the tree.</summary>
+    public class UIElementCollection : Collection<UIElement>
+    {
+        private readonly UIElement _owner;
+
+        internal UIElementCollection(UIElement owner) { _owner = owner; }
+
+        protected override void InsertItem(int index, UIElement item)
+        {
+            base.InsertItem(index, item);
+            _owner.Attach(item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            var item = this[index];
+            base.RemoveItem(index);
+            _owner.Detach(item);
+        }
+
+        protected override void SetItem(int index, UIElement item)
+        {
+            var old = this[index];
+            base.SetItem(index, item);
+            _owner.Detach(old);
+            _owner.Attach(item);
+        }
+
+        protected override void ClearItems()
+        {
+            var old = new List<UIElement>(this);
+            base.ClearItems();
+            foreach (var item in old) _owner.Detach(item);
+        }
+    }
+
+    public class Panel : FrameworkElement
+    {
+        public Panel() { Children = new UIElementCollection(this); }
+
+        public UIElementCollection Children { get; private set; }
+        public Brush Background { get; set; }
+
+        internal override IEnumerable<UIElement> TreeChildren { get { return Children; } }
+    }
+
+    public struct GridLength
+    {
+        public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
+        public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
+        public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
+        public double Value { get; private set; }
+        public GridUnitType GridUnitType { get; private set; }
+    }
+
+    public enum GridUnitType { Auto, Pixel, Star }
+
+    public class RowDefinition : DependencyObject
+    {
+        public GridLength Height { get; set; } = new GridLength(1, GridUnitType.Star);
+    }
+
+    public class ColumnDefinition : DependencyObject
+    {
+        public GridLength Width { get; set; } = new GridLength(1, GridUnitType.Star);
+    }
+
+    public class Grid : Panel
+    {
+        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
+        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
+        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
+        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
+
+        public Grid()
+        {
+            RowDefinitions = new Collection<RowDefinition>();
+            ColumnDefinitions = new Collection<ColumnDefinition>();
+        }
+
+        public Collection<RowDefinition> RowDefinitions { get; private set; }
+        public Collection<ColumnDefinition> ColumnDefinitions { get; private set; }
+
+        public static int GetRow(UIElement element) { return (int)element.GetValue(RowProperty); }
+        public static void SetRow(UIElement element, int value) { element.SetValue(RowProperty, value); }
+        public static int GetColumn(UIElement element) { return (int)element.GetValue(ColumnProperty); }
+        public static void SetColumn(UIElement element, int value) { element.SetValue(ColumnProperty, value); }
+    }
+
+    public class StackPanel : Panel
+    {
+        public Orientation Orientation { get; set; }
+    }
+
+    public class Canvas : Panel
+    {
+        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
+        public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
+
+        public static void SetLeft(UIElement element, double length) { element.SetValue(LeftProperty, length); }
+        public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
+    }
+
+    public class Border : FrameworkElement
+    {
+        private UIElement _child;
+
+        public UIElement Child
+        {
+            get { return _child; }
+            set { Detach(_child); _child = value; Attach(value); }
+        }
+
+        public Brush Background { get; set; }
+        public Brush BorderBrush { get; set; }
+        public Thickness BorderThickness { get; set; }
+        public CornerRadius CornerRadius { get; set; }
+        public Thickness Padding { get; set; }
+
+        internal override IEnumerable<UIElement> TreeChildren { get { if (_child != null) yield return _child; } }
+    }
+
+    public class ControlTemplate : DependencyObject { }
+}
+
+namespace System.Windows
+{
+    public struct CornerRadius
+    {
+        public CornerRadius(double uniformRadius) { TopLeft = TopRight = BottomRight = BottomLeft = uniformRadius; }
+        public double TopLeft { get; set; }
+        public double TopRight { get; set; }
+        public double BottomRight { get; set; }
+        public double BottomLeft { get; set; }
+    }
+
+    public class Style : DependencyObject
+    {
+        public Type TargetType { get; set; }
+    }
+}
