@@ -3,6 +3,7 @@
 // Page. Properties are kept; no layout or rendering is done.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace System.Windows.Controls
@@ -29,8 +30,32 @@ namespace System.Windows.Controls
         public ControlTemplate Template { get; set; }
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
         public VerticalAlignment VerticalContentAlignment { get; set; }
+        protected object DefaultStyleKey { get; set; }
+
+        private bool _templateApplied;
+        private FrameworkElement _templateRoot;
+
+        /// <summary>The template is applied when the control first enters the page shown, before Loaded.</summary>
+        internal override void RaiseLoaded(bool loaded)
+        {
+            if (loaded && !_templateApplied)
+            {
+                _templateApplied = true;
+                if (Template != null) _templateRoot = Template.LoadContent() as FrameworkElement;
+                OnApplyTemplate();
+            }
+            base.RaiseLoaded(loaded);
+        }
+
+        public virtual void OnApplyTemplate() { }
+
+        protected DependencyObject GetTemplateChild(string childName)
+        {
+            return _templateRoot == null ? null : _templateRoot.FindName(childName) as DependencyObject;
+        }
     }
 
+    [ContentProperty("Content")]
     public class ContentControl : Control
     {
         public static readonly DependencyProperty ContentProperty =
@@ -95,6 +120,7 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Children")]
     public class Panel : FrameworkElement
     {
         public Panel() { Children = new UIElementCollection(this); }
@@ -162,6 +188,7 @@ namespace System.Windows.Controls
         public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
     }
 
+    [ContentProperty("Child")]
     public class Border : FrameworkElement
     {
         private UIElement _child;
@@ -181,7 +208,7 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> TreeChildren { get { if (_child != null) yield return _child; } }
     }
 
-    public class ControlTemplate : DependencyObject { }
+    public class ControlTemplate : FrameworkTemplate { }
 }
 
 namespace System.Windows

@@ -95,8 +95,24 @@ namespace System.Windows.Markup
             var type = ResolveType(e.Name, ctx);
             if (type == typeof(string) || type.IsPrimitive) return Convert(e.Value, type, ctx);
             var obj = Activator.CreateInstance(type);
+            var template = obj as FrameworkTemplate;
+            if (template != null)
+            {
+                template.Markup = e.Elements().FirstOrDefault(c => !c.Name.LocalName.Contains('.'));
+                template.Owner = ctx.Root;
+                return obj;
+            }
             Fill(obj, e, ctx);
             return obj;
+        }
+
+        internal static object BuildTemplate(FrameworkTemplate template)
+        {
+            var ctx = new Context { Root = template.Owner, Assembly = template.Owner.GetType().Assembly };
+            var built = Build(template.Markup, ctx);
+            var fe = built as FrameworkElement;
+            if (fe != null) fe.NameScope = ctx.Names;
+            return built;
         }
 
         private static void Fill(object obj, XElement e, Context ctx)
@@ -314,6 +330,9 @@ namespace System.Windows.Markup
                 if (s.EndsWith("*")) return new GridLength(s == "*" ? 1 : double.Parse(s.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star);
                 return new GridLength(double.Parse(s, CultureInfo.InvariantCulture));
             }
+            var named = type.Assembly.GetType(type.FullName + "s"); // Colors, FontWeights: a value by its name
+            var value = named == null ? null : named.GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (value != null) return value.GetValue(null);
             return System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
         }
 

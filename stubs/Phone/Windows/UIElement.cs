@@ -39,6 +39,10 @@ namespace System.Windows
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
+        public static bool operator ==(Size a, Size b) { return a.Width == b.Width && a.Height == b.Height; }
+        public static bool operator !=(Size a, Size b) { return !(a == b); }
+        public override bool Equals(object o) { return o is Size && (Size)o == this; }
+        public override int GetHashCode() { return Width.GetHashCode() ^ Height.GetHashCode(); }
     }
 
     public struct Point
@@ -63,6 +67,7 @@ namespace System.Windows
 
         public double Opacity { get; set; } = 1;
         public bool IsHitTestVisible { get; set; } = true;
+        public bool AllowDrop { get; set; }
         public Size RenderSize { get; internal set; }
 
         public GeneralTransform TransformToVisual(UIElement visual) { return new IdentityTransform(); }
@@ -75,11 +80,25 @@ namespace System.Windows
 
         internal bool IsLive { get { return _live; } }
 
-        internal void Attach(UIElement child)
+        public event MouseEventHandler MouseMove;
+        public event MouseButtonEventHandler MouseLeftButtonUp;
+        public event EventHandler<GestureEventArgs> Tap;
+
+        /// <summary>A tap of the finger on this element (for the host and tests: there is no touch screen).</summary>
+        public void RaiseTap()
+        {
+            if (Tap != null) Tap(this, new GestureEventArgs { OriginalSource = this });
+            if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, new MouseButtonEventArgs { OriginalSource = this });
+            OnTap();
+        }
+
+        internal virtual void OnTap() { }
+
+        internal void Attach(UIElement child, bool? live = null)
         {
             if (child == null) return;
             child.TreeParent = this;
-            child.SetLive(_live);
+            child.SetLive(live ?? _live);
             BindingExpression.RefreshTree(child);
         }
 
@@ -132,6 +151,10 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public Style Style { get; set; }
+        public double MaxWidth { get; set; } = double.PositiveInfinity;
+        public double MaxHeight { get; set; } = double.PositiveInfinity;
+        public double MinWidth { get; set; }
+        public double MinHeight { get; set; }
 
         public double Width
         {
