@@ -7,7 +7,7 @@ using braleTo.QuestionAction.Contracts.Exceptions;
 using braleTo.QuestionAction.Core.Repositories;
 using braleTo.QuestionAction.GameLogics;
 using braleTo.QuestionAction.ViewModels;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -329,7 +329,7 @@ namespace braleTo.QuestionAction.Controllers
 
             this.CurrentGame.CurrentPlayer.SeenTaskIds.Add(this.CurrentGame.CurrentTaskId.Value);
 
-            this.CurrentGame.CurrentGameViewName = GameViewName.Task;
+            this.CurrentGame.CurrentGameViewName = GameViewName.DoIt;
 
             Persist();
         }
@@ -338,12 +338,12 @@ namespace braleTo.QuestionAction.Controllers
         {
             if (this.CurrentGame.CurrentTask != null && this.CurrentGame.CurrentTask.TaskObject != null)
             {
-                if (this.CurrentGame.CurrentTask.TaskObject == TaskObject.OtherPlayer)
+                if (this.CurrentGame.CurrentTask.TaskObject == TaskObject.SameGender)
                 {
                     var playerIndex = Random.Next(0, this.CurrentGame.FilteredSameGenderOtherPlayers.Count);
                     this.CurrentGame.CurrentTaskFilteredDescription = this.CurrentGame.CurrentTask.Description.Replace("%s", this.CurrentGame.FilteredSameGenderOtherPlayers.ElementAt(playerIndex).Name);
                 }
-                else if (this.CurrentGame.CurrentTask.TaskObject == TaskObject.OppositeGenderPlayer)
+                else if (this.CurrentGame.CurrentTask.TaskObject == TaskObject.OppositeGender)
                 {
                     var playerIndex = Random.Next(0, this.CurrentGame.FilteredOppositeGenderOtherPlayers.Count);
                     this.CurrentGame.CurrentTaskFilteredDescription = this.CurrentGame.CurrentTask.Description.Replace("%s", this.CurrentGame.FilteredOppositeGenderOtherPlayers.ElementAt(playerIndex).Name);
@@ -405,12 +405,12 @@ namespace braleTo.QuestionAction.Controllers
 
                 _gameRepository.SaveGameResult(GameResult);
                 ClearExistingGame();
-                _navigationController.NavigateTo(ViewName.GameSummary);
+                _navigationController.NavigateTo(ViewName.Result);
             }
             else
             {
                 this.CurrentGame.CurrentPlayerId = PickNextPlayerStrategy.Pick(this.CurrentGame).Id;
-                this.CurrentGame.CurrentGameViewName = GameViewName.Landing;
+                this.CurrentGame.CurrentGameViewName = GameViewName.PickQuestionAction;
                 Persist();
             }
 

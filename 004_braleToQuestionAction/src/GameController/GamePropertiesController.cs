@@ -29,12 +29,12 @@ namespace braleTo.QuestionAction.Controllers
 
         public bool IsRetireVisible
         {
-            get { return CurrentGame != null && CurrentGame.GameType != GameType.SpinWheel; }
+            get { return CurrentGame != null && CurrentGame.GameType != GameType.Infinite; }
         }
 
         public bool IsSkipVisible
         {
-            get { return CurrentGame != null && CurrentGame.GameType != GameType.SpinWheel; }
+            get { return CurrentGame != null && CurrentGame.GameType != GameType.Infinite; }
         }
 
         public bool IsSkipEnabled
@@ -66,7 +66,7 @@ namespace braleTo.QuestionAction.Controllers
         {
             if (CurrentGame == null)
             {
-                return GameType.SpinWheel;
+                return GameType.Infinite;
             }
 
             return CurrentGame.GameType;
@@ -94,7 +94,7 @@ namespace braleTo.QuestionAction.Controllers
 
         public bool StandingsVisible()
         {
-            return CurrentGame != null && CurrentGame.GameType != GameType.SpinWheel;
+            return CurrentGame != null && CurrentGame.GameType != GameType.Infinite;
         }
     }
 }

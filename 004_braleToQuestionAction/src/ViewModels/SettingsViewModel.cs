@@ -12,7 +12,7 @@ namespace braleTo.QuestionAction.ViewModels
     using Coding4Fun.Toolkit.Controls;
     using braleTo.QuestionAction.Resources;
     using braleTo.QuestionAction.UserControls;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     public class SettingsViewModel : QuestionActionViewModelBase, ISettingsViewModel, IRefreshableViewModel
     {

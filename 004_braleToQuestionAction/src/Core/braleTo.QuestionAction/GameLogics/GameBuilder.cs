@@ -7,7 +7,7 @@ using braleTo.QuestionAction.Contracts.Entities.Players;
 using braleTo.QuestionAction.Contracts.Entities.Tasks;
 using braleTo.QuestionAction.Contracts.Exceptions;
 using braleTo.QuestionAction.Core.Repositories;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 
 namespace braleTo.QuestionAction.GameLogics
@@ -40,10 +40,10 @@ namespace braleTo.QuestionAction.GameLogics
                 .Where(x => x.MinimalPlayersNeeded == null || (x.MinimalPlayersNeeded != null && x.MinimalPlayersNeeded.Value <= newGameDetails.Players.Count))
                 .ToList();
 
-            bool containsMen = newGameDetails.Players.Any(x => x.Gender == Gender.Men);
-            bool containsWomen = newGameDetails.Players.Any(x => x.Gender == Gender.Women);
+            bool containsMen = newGameDetails.Players.Any(x => x.Gender == Gender.Male);
+            bool containsWomen = newGameDetails.Players.Any(x => x.Gender == Gender.Female);
 
-            if (newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Task) == 0 ||
+            if (newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Action) == 0 ||
                 newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Question) == 0)
             {
                 throw new NotEnoughTasksToPlayException();
@@ -51,7 +51,7 @@ namespace braleTo.QuestionAction.GameLogics
 
             if (containsMen)
             {
-                if (newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Task && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Men)) == 0)
+                if (newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Action && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Male)) == 0)
                 {
                     throw new NotEnoughTasksToPlayException();
                 }
@@ -59,7 +59,7 @@ namespace braleTo.QuestionAction.GameLogics
 
             if (containsMen)
             {
-                if(newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Question && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Men)) == 0)
+                if(newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Question && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Male)) == 0)
                 {
                     throw new NotEnoughTasksToPlayException();
                 }                
@@ -67,7 +67,7 @@ namespace braleTo.QuestionAction.GameLogics
 
             if (containsWomen)
             {
-                if(newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Task && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Women)) == 0)
+                if(newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Action && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Female)) == 0)
                 {
                     throw new NotEnoughTasksToPlayException();
                 }
@@ -75,7 +75,7 @@ namespace braleTo.QuestionAction.GameLogics
 
             if (containsWomen)
             {
-                if (newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Question && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Women)) == 0)
+                if (newGameDetails.GameTasks.Count(x => x.IsVisible && x.TaskType == TaskType.Question && (x.OnlyFor == null || x.OnlyFor.Value == Gender.Female)) == 0)
                 {
                     throw new NotEnoughTasksToPlayException();
                 }

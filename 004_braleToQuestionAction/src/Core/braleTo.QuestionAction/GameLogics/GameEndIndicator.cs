@@ -26,7 +26,7 @@ namespace braleTo.QuestionAction.GameLogics
                     }    
                 }
             }
-            else if (game.GameType == GameType.PointsWithoutTimeLimit)
+            else if (game.GameType == GameType.Survival)
             {
                 if (game.Players.Count(player => !player.IsRetired) == 1)
                 {

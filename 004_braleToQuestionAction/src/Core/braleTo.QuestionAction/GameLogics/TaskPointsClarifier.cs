@@ -1,7 +1,7 @@
 using braleTo.QuestionAction.Contracts.Entities.Games;
 using braleTo.QuestionAction.Contracts.Entities.Tasks;
 using braleTo.QuestionAction.Controllers;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using TaskType = braleTo.QuestionAction.Contracts.Entities.Tasks.TaskType;
 
 

@@ -4,7 +4,7 @@ using braleTo.QuestionAction.Controllers;
 using braleTo.QuestionAction.Core;
 using braleTo.QuestionAction.Resources;
 using Microsoft.Phone.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using braleTo.QuestionAction.Core.Repositories;
 using System;
 using System.Diagnostics;

@@ -3,7 +3,7 @@ namespace braleTo.QuestionAction.Views
     using System.Windows.Navigation;
 
     using Microsoft.Phone.Controls;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using braleTo.QuestionAction.Core.Repositories;
     using braleTo.QuestionAction.Helpers;

@@ -14,7 +14,7 @@ namespace braleTo.QuestionAction.ViewModels
 	using GalaSoft.MvvmLight.Command;
 	using GalaSoft.MvvmLight.Threading;
 	using Microsoft.Phone.Controls;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 
 	#endregion
 
