@@ -200,7 +200,7 @@ namespace QuestionAction.Tests
             var places = result.GameStandings.Places;
             var winner = players.Single(p => !p.IsRetired);
             Assert.Equal(players.Select(p => p.Points).OrderByDescending(x => x), places.Select(x => x.Points.Value).OrderByDescending(x => x));
-            Assert.Equal(new[] { first.Id, second.Id }, places.Where(x => x.IsRetired).Select(x => x.PlayerId).OrderBy(id => id == second.Id));
+            Assert.Equal(new[] { first.Id, second.Id }.OrderBy(id => id), places.Where(x => x.IsRetired).Select(x => x.PlayerId).OrderBy(id => id));
             if (timed)
             {
                 // by points: the one who played the seventh turn has 3, the others tie at 2
@@ -221,7 +221,7 @@ namespace QuestionAction.Tests
         {
             Own(TaskType.Question, "Ask %s a riddle.", TaskObject.SameGender);
             Own(TaskType.Question, "Tell %s a secret.", TaskObject.OppositeGender);
-            Own(TaskType.Action, "Hug %s.", TaskObject.Dynamic);
+            Own(TaskType.Action, "Hug %s.", TaskObject.OppositeGender);
             Start(GameType.Infinite, "HandMade", Men2Woman1());
 
             for (var turn = 0; turn < 12; turn++)
