@@ -93,7 +93,7 @@ namespace System.Windows.Markup
         private static object Build(XElement e, Context ctx)
         {
             var type = ResolveType(e.Name, ctx);
-            if (type == typeof(string) || type.IsPrimitive) return Convert(e.Value, type, ctx);
+            if (type == typeof(string) || type.IsValueType) return Convert(e.Value.Trim(), type, ctx);
             var obj = Activator.CreateInstance(type);
             var template = obj as FrameworkTemplate;
             if (template != null)
