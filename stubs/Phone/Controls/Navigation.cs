@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Navigation;
 using System.Windows.Threading;
+using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
@@ -29,10 +30,10 @@ namespace System.Windows.Navigation
 
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
-        internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
+        internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode, bool isCancelable) { Uri = uri; NavigationMode = mode; IsCancelable = isCancelable; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsCancelable { get { return true; } }
+        public bool IsCancelable { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
@@ -155,7 +156,7 @@ namespace Microsoft.Phone.Controls
         public void GoBack()
         {
             if (!CanGoBack) throw new InvalidOperationException("No entries in back stack");
-            Dispatcher.Post(() => Go(_backStack.Count > 0 ? _backStack[_backStack.Count - 1].Source : null, NavigationMode.Back));
+            Dispatcher.Post(() => Go(null, NavigationMode.Back));
         }
 
         public JournalEntry RemoveBackEntry()
@@ -166,36 +167,44 @@ namespace Microsoft.Phone.Controls
             return entry;
         }
 
-        /// <summary>The hardware back key, for the host: the page's BackKeyPress, then back navigation unless cancelled.
-        /// Returns false when nothing is left to go back to (on the phone the app is then closed).</summary>
-        public bool PressBackKey()
+        /// <summary>The hardware back key, for the host: the page's BackKeyPress, then, unless cancelled, back
+        /// navigation; with nothing left to go back to, the app is left and closed (PhoneApplicationService.Closing).</summary>
+        public void PressBackKey()
         {
             var page = Content as PhoneApplicationPage;
             var args = new CancelEventArgs();
             if (page != null) page.BackKey(args);
-            if (args.Cancel) return true;
-            if (!CanGoBack) return false;
-            GoBack();
-            return true;
+            if (!args.Cancel) Dispatcher.Post(() => Go(null, NavigationMode.Back));
         }
+
+        /// <summary>The app goes to the background and comes back (PhoneApplicationService.RaiseDeactivated/Activated).</summary>
+        internal void Leave(bool leaving)
+        {
+            var page = Content as PhoneApplicationPage;
+            if (page == null) return;
+            if (leaving) page.NavigatedFrom(new NavigationEventArgs(null, External) { NavigationMode = NavigationMode.New });
+            else page.NavigatedTo(new NavigationEventArgs(page, CurrentSource) { NavigationMode = NavigationMode.Back });
+        }
+
+        private static readonly Uri External = new Uri("app://external/");
 
         private void Go(Uri uri, NavigationMode mode)
         {
             var old = Content as PhoneApplicationPage;
-            var navigating = new NavigatingCancelEventArgs(uri, mode);
+            if (mode == NavigationMode.Back) uri = CanGoBack ? _backStack[_backStack.Count - 1].Source : External;
+            var navigating = new NavigatingCancelEventArgs(uri, mode, uri != External);
             if (old != null) old.NavigatingFrom(navigating);
             if (!navigating.Cancel && Navigating != null) Navigating(this, navigating);
-            if (navigating.Cancel) return;
+            if (navigating.Cancel && navigating.IsCancelable) return;
 
             PhoneApplicationPage page;
             if (mode == NavigationMode.Back)
             {
-                if (_backStack.Count == 0)
+                if (!CanGoBack)
                 {
-                    // the back stack was emptied while navigating back: the phone leaves the app
-                    if (old != null) old.NavigatedFrom(new NavigationEventArgs(null, null) { NavigationMode = mode });
-                    Content = null;
-                    CurrentSource = null;
+                    // nothing to go back to (perhaps emptied while navigating): the phone leaves and closes the app
+                    if (old != null) old.NavigatedFrom(new NavigationEventArgs(null, External) { NavigationMode = mode });
+                    if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseClosing();
                     return;
                 }
                 var entry = _backStack[_backStack.Count - 1];

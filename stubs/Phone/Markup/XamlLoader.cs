@@ -129,6 +129,7 @@ namespace System.Windows.Markup
                         continue;
                     }
                     if (a.Name.Namespace != XNamespace.None && !a.Name.LocalName.Contains('.')) continue; // designer attributes
+                    if (a.Name.LocalName == "Name" && obj is FrameworkElement) ctx.Names[a.Value] = obj;
                     SetMember(obj, a.Name, a.Value, ctx);
                 }
                 foreach (var child in e.Elements())
@@ -274,6 +275,7 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
+                    default: throw new XamlParseException("Binding " + arg.Key + " is not supported: " + value);
                 }
             }
             return binding;

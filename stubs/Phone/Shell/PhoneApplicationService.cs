@@ -2,6 +2,8 @@
 // The phone OS raises them; here the host (or a test) does, through the Raise… methods.
 using System;
 using System.Collections.Generic;
+using System.Windows;
+using Microsoft.Phone.Controls;
 
 namespace Microsoft.Phone.Shell
 {
@@ -37,11 +39,21 @@ namespace Microsoft.Phone.Shell
         /// <summary>The app is started from its tile (raised by the host).</summary>
         public void RaiseLaunching() { if (Launching != null) Launching(this, new LaunchingEventArgs()); }
 
-        /// <summary>The app comes back to the foreground, its instance kept (raised by the host).</summary>
-        public void RaiseActivated() { if (Activated != null) Activated(this, new ActivatedEventArgs(true)); }
+        /// <summary>The app comes back to the foreground, its instance kept (raised by the host); then its page is navigated to again.</summary>
+        public void RaiseActivated()
+        {
+            if (Activated != null) Activated(this, new ActivatedEventArgs(true));
+            var frame = Application.Current == null ? null : Application.Current.RootVisual as PhoneApplicationFrame;
+            if (frame != null) frame.Leave(false);
+        }
 
-        /// <summary>The app is sent to the background (raised by the host).</summary>
-        public void RaiseDeactivated() { if (Deactivated != null) Deactivated(this, new DeactivatedEventArgs()); }
+        /// <summary>The app is sent to the background (raised by the host): its page is navigated from first.</summary>
+        public void RaiseDeactivated()
+        {
+            var frame = Application.Current == null ? null : Application.Current.RootVisual as PhoneApplicationFrame;
+            if (frame != null) frame.Leave(true);
+            if (Deactivated != null) Deactivated(this, new DeactivatedEventArgs());
+        }
 
         /// <summary>The app is closed (raised by the host).</summary>
         public void RaiseClosing() { if (Closing != null) Closing(this, new ClosingEventArgs()); }
