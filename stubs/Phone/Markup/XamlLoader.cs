@@ -342,24 +342,43 @@ namespace System.Windows.Markup
         {
             var ns = name.NamespaceName;
             IEnumerable<string> names;
-            Assembly preferred = typeof(XamlLoader).Assembly;
+            string assembly = null;
             if (ns == Presentation) names = PresentationNamespaces.Select(n => n + "." + name.LocalName);
             else if (ns.StartsWith("clr-namespace:"))
             {
                 var parts = ns.Substring("clr-namespace:".Length).Split(';');
                 names = new[] { parts[0] + "." + name.LocalName };
-                preferred = parts.Length > 1 ? null : ctx.Assembly;
+                if (parts.Length > 1) assembly = parts[1].Substring(parts[1].IndexOf('=') + 1);
             }
-            else if (ns == "clr-namespace:System;assembly=mscorlib") names = new[] { "System." + name.LocalName };
             else throw new XamlParseException("Unknown xmlns " + ns);
-            var assemblies = new[] { preferred }.Where(a => a != null).Concat(AppDomain.CurrentDomain.GetAssemblies());
-            foreach (var full in names)
-                foreach (var a in assemblies)
+            foreach (var a in Assemblies(assembly, ctx))
+                foreach (var full in names)
                 {
                     var t = a.GetType(full);
                     if (t != null) return t;
                 }
             throw new XamlParseException("Unknown element " + name.LocalName + " (" + ns + ")");
+        }
+
+        /// <summary>Where a type is looked for: the assembly the xmlns names, the markup's own, this one, the loaded
+        /// ones, then those beside the program (a stand-in library may have another name than the real one).</summary>
+        private static IEnumerable<Assembly> Assemblies(string named, Context ctx)
+        {
+            if (named != null)
+            {
+                Assembly a = null;
+                try { a = Assembly.Load(new AssemblyName(named)); } catch (IOException) { }
+                if (a != null) yield return a;
+            }
+            if (ctx != null && ctx.Assembly != null) yield return ctx.Assembly;
+            yield return typeof(XamlLoader).Assembly;
+            foreach (var a in AppDomain.CurrentDomain.GetAssemblies()) yield return a;
+            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                Assembly a = null;
+                try { a = Assembly.LoadFrom(file); } catch (BadImageFormatException) { }
+                if (a != null) yield return a;
+            }
         }
     }
 }

@@ -10,8 +10,6 @@ namespace System.Windows
 {
     public class Application
     {
-        private UIElement _rootVisual;
-
         public Application()
         {
             Current = this;
@@ -25,11 +23,7 @@ namespace System.Windows
 
         public SilverlightHost Host { get; private set; }
 
-        public UIElement RootVisual
-        {
-            get { return _rootVisual; }
-            set { _rootVisual = value; Host.Content.Root = value; }
-        }
+        public UIElement RootVisual { get; set; }
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
@@ -117,7 +111,6 @@ namespace System.Windows.Interop
     /// <summary>The screen: WVGA (480x800) unless a test or the host sets the scale factor.</summary>
     public class Content
     {
-        internal UIElement Root;
         public int ScaleFactor { get; set; } = 100;
         public double ActualWidth { get { return 480; } }
         public double ActualHeight { get { return 800; } }
