@@ -78,8 +78,6 @@ namespace System.Windows
         /// <summary>The elements this one holds (children, content, child).</summary>
         internal virtual IEnumerable<UIElement> TreeChildren { get { yield break; } }
 
-        internal bool IsLive { get { return _live; } }
-
         public event MouseEventHandler MouseMove;
         public event MouseButtonEventHandler MouseLeftButtonUp;
         public event EventHandler<GestureEventArgs> Tap;
