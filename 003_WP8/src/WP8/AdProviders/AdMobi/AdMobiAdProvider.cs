@@ -7,7 +7,6 @@ using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
 using braleTo.Common.Ads.Contracts;
 using braleTo.Common.Ads.Core;
-using braleTo.Common.Ads.WP7.Common;
 
 namespace braleTo.Common.Ads.AdProviders.AdMobi
 {

@@ -4,12 +4,11 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Begun.Ads.WindowsPhone7;
 using braleTo.Common.Ads.Contracts;
+using braleTo.Common.Ads.Core;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 

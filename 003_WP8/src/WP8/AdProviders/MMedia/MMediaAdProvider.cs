@@ -4,7 +4,6 @@ using MillennialMedia.WP7.SDK;
 using Microsoft.Phone.Net.NetworkInformation;
 using braleTo.Common.Ads.Contracts;
 using braleTo.Common.Ads.Core;
-using braleTo.Common.Ads.WP7.Common;
 
 namespace braleTo.Common.Ads.AdProviders.MMedia
 {

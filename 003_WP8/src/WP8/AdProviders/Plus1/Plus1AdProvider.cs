@@ -3,8 +3,6 @@ using System.Windows;
 using braleTo;
 using braleTo.Common.Ads.Contracts;
 using braleTo.Common.Ads.Core;
-using braleTo.Common.Ads.WP7;
-using braleTo.Common.Ads.WP7.Common;
 
 namespace braleTo.Common.Ads.AdProviders.Plus1
 {

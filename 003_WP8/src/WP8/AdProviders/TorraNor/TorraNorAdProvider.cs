@@ -3,7 +3,6 @@ using System.Windows;
 using Torranor.Ad;
 using braleTo.Common.Ads.Contracts;
 using braleTo.Common.Ads.Core;
-using braleTo.Common.Ads.WP7.Common;
 using Microsoft.Phone.Net.NetworkInformation;
 
 namespace braleTo.Common.Ads.AdProviders.TorraNor
