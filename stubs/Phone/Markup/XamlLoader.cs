@@ -93,10 +93,26 @@ namespace System.Windows.Markup
         private static object Build(XElement e, Context ctx)
         {
             var type = ResolveType(e.Name, ctx);
-            if (type == typeof(string) || type.IsPrimitive) return Convert(e.Value, type, ctx);
+            if (type == typeof(string) || type.IsValueType) return Convert(e.Value.Trim(), type, ctx);
             var obj = Activator.CreateInstance(type);
+            var template = obj as FrameworkTemplate;
+            if (template != null)
+            {
+                template.Markup = e.Elements().FirstOrDefault(c => !c.Name.LocalName.Contains('.'));
+                template.Owner = ctx.Root;
+                return obj;
+            }
             Fill(obj, e, ctx);
             return obj;
+        }
+
+        internal static object BuildTemplate(FrameworkTemplate template)
+        {
+            var ctx = new Context { Root = template.Owner, Assembly = template.Owner.GetType().Assembly };
+            var built = Build(template.Markup, ctx);
+            var fe = built as FrameworkElement;
+            if (fe != null) fe.NameScope = ctx.Names;
+            return built;
         }
 
         private static void Fill(object obj, XElement e, Context ctx)
@@ -113,6 +129,7 @@ namespace System.Windows.Markup
                         continue;
                     }
                     if (a.Name.Namespace != XNamespace.None && !a.Name.LocalName.Contains('.')) continue; // designer attributes
+                    if (a.Name.LocalName == "Name" && obj is FrameworkElement) ctx.Names[a.Value] = obj;
                     SetMember(obj, a.Name, a.Value, ctx);
                 }
                 foreach (var child in e.Elements())
@@ -258,6 +275,7 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
+                    default: throw new XamlParseException("Binding " + arg.Key + " is not supported: " + value);
                 }
             }
             return binding;
@@ -314,6 +332,9 @@ namespace System.Windows.Markup
                 if (s.EndsWith("*")) return new GridLength(s == "*" ? 1 : double.Parse(s.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star);
                 return new GridLength(double.Parse(s, CultureInfo.InvariantCulture));
             }
+            var named = type.Assembly.GetType(type.FullName + "s"); // Colors, FontWeights: a value by its name
+            var value = named == null ? null : named.GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (value != null) return value.GetValue(null);
             return System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
         }
 
