@@ -118,13 +118,13 @@ namespace braleTo.Common.Ads.Core
             }
 
             var customBannerUrl = root.GetStringAttribute(AdSettingNames.CustomBannerUrl);
-            if (!String.IsNullOrEmpty(customBannerUrl))
+            if (!string.IsNullOrEmpty(customBannerUrl))
             {
                 adSettings.CustomBannerUrl = customBannerUrl;
             }
 
             var customBannerNavigationUrl = root.GetStringAttribute(AdSettingNames.CustomBannerNavigationUrl);
-            if (!String.IsNullOrEmpty(customBannerNavigationUrl))
+            if (!string.IsNullOrEmpty(customBannerNavigationUrl))
             {
                 adSettings.CustomBannerNavigationUrl = customBannerNavigationUrl;
             }

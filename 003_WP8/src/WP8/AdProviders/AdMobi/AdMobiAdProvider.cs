@@ -43,7 +43,7 @@ namespace braleTo.Common.Ads.AdProviders.AdMobi
 
             LoadCompletedEventHandler loadCompletedDelegate = (sender, args) => { OnAdShown(null); };
             wb.LoadCompleted += loadCompletedDelegate;
-            wb.NavigateToString(String.Format(AdMobiHtmlCodeFormat, AppId1));
+            wb.NavigateToString(string.Format(AdMobiHtmlCodeFormat, AppId1));
 
             EventHandler<NavigatingEventArgs> wbDelegate = null;
             wbDelegate =
