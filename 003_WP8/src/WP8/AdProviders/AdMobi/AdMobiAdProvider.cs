@@ -7,7 +7,6 @@ using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
 using braleTo.Common.Ads.Contracts;
 using braleTo.Common.Ads.Core;
-using braleTo.Common.Ads.WP7.Common;
 
 namespace braleTo.Common.Ads.AdProviders.AdMobi
 {
@@ -44,7 +43,7 @@ namespace braleTo.Common.Ads.AdProviders.AdMobi
 
             LoadCompletedEventHandler loadCompletedDelegate = (sender, args) => { OnAdShown(null); };
             wb.LoadCompleted += loadCompletedDelegate;
-            wb.NavigateToString(String.Format(AdMobiHtmlCodeFormat, AppId1));
+            wb.NavigateToString(string.Format(AdMobiHtmlCodeFormat, AppId1));
 
             EventHandler<NavigatingEventArgs> wbDelegate = null;
             wbDelegate =
