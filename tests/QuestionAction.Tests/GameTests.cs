@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
 using braleTo.QuestionAction.Contracts.Entities.Games;
@@ -14,7 +13,6 @@ using braleTo.QuestionAction.Core.Repositories;
 using braleTo.QuestionAction.IoC;
 using braleTo.QuestionAction.ViewModels;
 using CommonServiceLocator;
-using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Phone.Controls;
 using Windows.ApplicationModel.Store;
 using Xunit;
@@ -22,19 +20,6 @@ using Task = braleTo.QuestionAction.Contracts.Entities.Tasks.Task;
 
 namespace QuestionAction.Tests
 {
-    // Test-only fake of the game page's view model (the real one comes with the view-model issue):
-    // it records the remaining time that GameController's timer hands it.
-    public class GameViewModelFake : DispatchProxy
-    {
-        public static readonly List<string> RemainingTimes = new List<string>();
-
-        protected override object Invoke(MethodInfo method, object[] args)
-        {
-            if (method.Name == nameof(IGameViewModel.SetFormattedRemainingTime)) lock (RemainingTimes) RemainingTimes.Add((string)args[0]);
-            return null;
-        }
-    }
-
     [Collection("Storage")]
     public class GameTests : IDisposable
     {
@@ -57,7 +42,7 @@ namespace QuestionAction.Tests
             RepositoryLocator.InitializeLocator();
             ControllerLocator.InitializeLocator();
             GameLogicsLocator.InitializeLocator();
-            SimpleIoc.Default.Register<IGameViewModel>(() => DispatchProxy.Create<IGameViewModel, GameViewModelFake>());
+            new ViewModelLocator(); // registers the view models, the game page's among them
 
             Frame.Navigating += (s, e) => Pages.Add(e.Uri.OriginalString);
             Frame.NavigationFailed += (s, e) => e.Handled = true; // the pages themselves come with the view-model issue
@@ -308,16 +293,11 @@ namespace QuestionAction.Tests
         [Fact]
         public void TimedGame_TimerTicks_PauseStopsIt_UnpauseAndAwakeGoOnFromTheSavedTime()
         {
-            lock (GameViewModelFake.RemainingTimes) GameViewModelFake.RemainingTimes.Clear();
             Start(GameType.PointsWithTimeLimit, "Light", new List<Player> { P("Bob", Gender.Male), P("Ann", Gender.Female) });
             Dispatcher.Wait(TimeSpan.FromSeconds(2.5));
             var played = _game.CurrentGame.TimeSpentPlaying;
             Assert.InRange(played.TotalSeconds, 1.9, 4);
-            lock (GameViewModelFake.RemainingTimes)
-            {
-                Assert.InRange(GameViewModelFake.RemainingTimes.Count, 3, 5);
-                Assert.Equal("00:30", GameViewModelFake.RemainingTimes.Last());
-            }
+            Assert.Equal("00:30", Get<IGameViewModel>().FormattedRemainingTime);
 
             _game.PauseGame();
             Dispatcher.Wait(TimeSpan.FromSeconds(1.5));

@@ -148,12 +148,12 @@ namespace braleTo.QuestionAction.ViewModels
                 if (messageBoxResult == MessageBoxResult.OK)
                 {
                     _gameController.ClearExistingGame();
-                    _navigationController.NavigateTo(ViewName.NewGame);
+                    _navigationController.NavigateTo(ViewName.Lobby);
                 }
             }
             else
             {
-                _navigationController.NavigateTo(ViewName.NewGame);
+                _navigationController.NavigateTo(ViewName.Lobby);
             }
         }
         #endregion

@@ -132,12 +132,12 @@ namespace braleTo.QuestionAction.ViewModels
 
         private void OnStartNewGameCommand()
         {
-            _navigationController.NavigateTo(ViewName.NewGame);
+            _navigationController.NavigateTo(ViewName.Lobby);
         }
 
         private void OnGoToMainMenuCommand()
         {
-            _navigationController.NavigateTo(ViewName.MainView);
+            _navigationController.NavigateTo(ViewName.MainMenu);
         }
 
         private void OnBackKeyPressCommand(CancelEventArgs args)

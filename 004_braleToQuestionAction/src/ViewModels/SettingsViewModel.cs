@@ -98,7 +98,7 @@ namespace braleTo.QuestionAction.ViewModels
 
         private void OnNavigateToTaskPackageCommand(string taskPackageCode)
         {
-            if (taskPackageCode.Equals(TaskPackageCodes.PhotoPack.ToString(), StringComparison.InvariantCultureIgnoreCase))
+            if (taskPackageCode.Equals(TaskPackageCodes.HandMade.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
                 ServiceLocator.Current.GetInstance<ITaskPackageViewModel>().PackageCode = taskPackageCode;
                 _navigationController.NavigateTo(Contracts.Entities.Views.ViewName.TaskPackage);

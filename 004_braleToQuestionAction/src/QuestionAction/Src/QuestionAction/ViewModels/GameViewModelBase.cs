@@ -65,7 +65,7 @@ namespace braleTo.QuestionAction.ViewModels
 				IsPaused = false;
 				MessagePrompt.OnCompleted(new PopUpEventArgs<string, PopUpResult>{PopUpResult = PopUpResult.Ok});
 
-				NavigationController.NavigateTo(ViewName.Main);
+				NavigationController.NavigateTo(ViewName.MainMenu);
 			}
 		}
 

@@ -152,7 +152,7 @@ namespace braleTo.QuestionAction.ViewModels
             NewPlayerGender = Gender.Male;
             ErrorMessage = string.Empty;
 
-            var rateRepository = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IRateRepository>();
+            var rateRepository = CommonServiceLocator.ServiceLocator.Current.GetInstance<IRateRepository>();
             var hasRated = rateRepository.HasRated();
 
             TaskPackages = FillPackages(_taskRepository.GetTaskPackages(hasRated).Where(x => x.IsLocked == false).ToList());
@@ -223,7 +223,7 @@ namespace braleTo.QuestionAction.ViewModels
             }
             else
             {
-                SelectedGameType = GameType.Classic;
+                SelectedGameType = GameType.Infinite;
             }
         }
 
