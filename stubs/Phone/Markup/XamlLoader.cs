@@ -3,7 +3,7 @@
 // stubs/Xaml/Xaml.targets puts into the assembly. Supported, as the project's markup needs:
 // elements by tag and xmlns, attribute values converted by type, property elements, content
 // properties, attached properties (kept), x:Name (FindName), x:Key resources, event attributes wired
-// to the root object's methods, {StaticResource}, {Binding}, {x:Null}.
+// to the root object's methods, {StaticResource}, {Binding} (with a Converter), {x:Null}.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -274,6 +274,7 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
+                    case "Converter": binding.Converter = (IValueConverter)Value(arg.Value, typeof(object), ctx, null); break;
                 }
             }
             return binding;

@@ -1,15 +1,22 @@
 // Stand-in for Silverlight's System.Windows.Data bindings, one way: a bound property takes the value
 // at the binding's path of its Source (or of the element's DataContext), again whenever the
-// DataContext or a property on the path changes (INotifyPropertyChanged).
+// DataContext or a property on the path changes (INotifyPropertyChanged); through its Converter if it has one.
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Windows.Markup;
 
 namespace System.Windows.Data
 {
     public enum BindingMode { OneWay = 1, OneTime = 2, TwoWay = 3 }
+
+    public interface IValueConverter
+    {
+        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+    }
 
     public sealed class PropertyPath
     {
@@ -25,6 +32,7 @@ namespace System.Windows.Data
         public object Source { get; set; }
         public BindingMode Mode { get; set; }
         public string ElementName { get; set; }
+        public IValueConverter Converter { get; set; }
     }
 
     public sealed class BindingExpression
@@ -90,6 +98,7 @@ namespace System.Windows.Data
                     value = index < list.Count ? list[index] : null;
                 }
             }
+            if (_binding.Converter != null) value = _binding.Converter.Convert(value, _property.PropertyType, null, CultureInfo.CurrentCulture);
             if (value is string && _property.PropertyType != typeof(string) && _property.PropertyType != typeof(object))
                 value = XamlLoader.Convert((string)value, _property.PropertyType, null);
             if (value == null && _property.PropertyType.IsValueType) return;
