@@ -93,7 +93,7 @@ namespace System.Windows.Markup
         private static object Build(XElement e, Context ctx)
         {
             var type = ResolveType(e.Name, ctx);
-            if (type == typeof(string) || type.IsPrimitive) return Convert(e.Value, type, ctx);
+            if (type == typeof(string) || type.IsValueType) return Convert(e.Value.Trim(), type, ctx);
             var obj = Activator.CreateInstance(type);
             var template = obj as FrameworkTemplate;
             if (template != null)
@@ -129,6 +129,7 @@ namespace System.Windows.Markup
                         continue;
                     }
                     if (a.Name.Namespace != XNamespace.None && !a.Name.LocalName.Contains('.')) continue; // designer attributes
+                    if (a.Name.LocalName == "Name" && obj is FrameworkElement) ctx.Names[a.Value] = obj;
                     SetMember(obj, a.Name, a.Value, ctx);
                 }
                 foreach (var child in e.Elements())
@@ -275,6 +276,7 @@ namespace System.Windows.Markup
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
                     case "Converter": binding.Converter = (IValueConverter)Value(arg.Value, typeof(object), ctx, null); break;
+                    default: throw new XamlParseException("Binding " + arg.Key + " is not supported: " + value);
                 }
             }
             return binding;
@@ -341,24 +343,43 @@ namespace System.Windows.Markup
         {
             var ns = name.NamespaceName;
             IEnumerable<string> names;
-            Assembly preferred = typeof(XamlLoader).Assembly;
+            string assembly = null;
             if (ns == Presentation) names = PresentationNamespaces.Select(n => n + "." + name.LocalName);
             else if (ns.StartsWith("clr-namespace:"))
             {
                 var parts = ns.Substring("clr-namespace:".Length).Split(';');
                 names = new[] { parts[0] + "." + name.LocalName };
-                preferred = parts.Length > 1 ? null : ctx.Assembly;
+                if (parts.Length > 1) assembly = parts[1].Substring(parts[1].IndexOf('=') + 1);
             }
-            else if (ns == "clr-namespace:System;assembly=mscorlib") names = new[] { "System." + name.LocalName };
             else throw new XamlParseException("Unknown xmlns " + ns);
-            var assemblies = new[] { preferred }.Where(a => a != null).Concat(AppDomain.CurrentDomain.GetAssemblies());
-            foreach (var full in names)
-                foreach (var a in assemblies)
+            foreach (var a in Assemblies(assembly, ctx))
+                foreach (var full in names)
                 {
                     var t = a.GetType(full);
                     if (t != null) return t;
                 }
             throw new XamlParseException("Unknown element " + name.LocalName + " (" + ns + ")");
+        }
+
+        /// <summary>Where a type is looked for: the assembly the xmlns names, the markup's own, this one, the loaded
+        /// ones, then those beside the program (a stand-in library may have another name than the real one).</summary>
+        private static IEnumerable<Assembly> Assemblies(string named, Context ctx)
+        {
+            if (named != null)
+            {
+                Assembly a = null;
+                try { a = Assembly.Load(new AssemblyName(named)); } catch (IOException) { }
+                if (a != null) yield return a;
+            }
+            if (ctx != null && ctx.Assembly != null) yield return ctx.Assembly;
+            yield return typeof(XamlLoader).Assembly;
+            foreach (var a in AppDomain.CurrentDomain.GetAssemblies()) yield return a;
+            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                Assembly a = null;
+                try { a = Assembly.LoadFrom(file); } catch (BadImageFormatException) { }
+                if (a != null) yield return a;
+            }
         }
     }
 }
