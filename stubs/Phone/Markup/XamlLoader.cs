@@ -3,7 +3,7 @@
 // stubs/Xaml/Xaml.targets puts into the assembly. Supported, as the project's markup needs:
 // elements by tag and xmlns, attribute values converted by type, property elements, content
 // properties, attached properties (kept), x:Name (FindName), x:Key resources, event attributes wired
-// to the root object's methods, {StaticResource}, {Binding}, {x:Null}.
+// to the root object's methods, {StaticResource}, {Binding} (with a Converter), {x:Null}.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -275,6 +275,7 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
+                    case "Converter": binding.Converter = (IValueConverter)Value(arg.Value, typeof(object), ctx, null); break;
                     default: throw new XamlParseException("Binding " + arg.Key + " is not supported: " + value);
                 }
             }
