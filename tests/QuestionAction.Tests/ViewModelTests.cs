@@ -393,6 +393,7 @@ namespace QuestionAction.Tests
         public void TaskPackage_OwnTasks_AddedAndEditedWith10To100Chars_HiddenShown_RemovedAfterConfirm()
         {
             var page = Locator.TaskPackage;
+            page.PackageCode = "HandMade";
             page.Refresh();
             Assert.Equal(AppResources.TaskPackage_HandMade_Title, page.TaskPackageName);
             Assert.Empty(page.TaskPackage.Tasks);

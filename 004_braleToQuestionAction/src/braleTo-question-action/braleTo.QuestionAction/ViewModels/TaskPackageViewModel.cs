@@ -26,6 +26,9 @@ namespace braleTo.QuestionAction.ViewModels
         private bool _hasEditErrors;
 
         private string _taskPackageName;
+
+        private string _packageCode;
+
         public TaskPackageViewModel(ITaskRepository taskRepository)
         {
             _taskRepository = taskRepository;
@@ -79,11 +82,12 @@ namespace braleTo.QuestionAction.ViewModels
         {
             get
             {
-                return "HandMade";
+                return _packageCode;
             }
 
             set
             {
+                _packageCode = value;
             }
         }
 
