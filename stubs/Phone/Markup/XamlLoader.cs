@@ -4,6 +4,7 @@
 // elements by tag and xmlns, attribute values converted by type, property elements, content
 // properties, attached properties (kept), x:Name (FindName), x:Key resources, event attributes wired
 // to the root object's methods, {StaticResource}, {Binding}, {x:Null}.
+// Attached property elements (Interaction.Triggers, GestureService.GestureListener) go to the owner's Set/Get methods.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -152,7 +153,7 @@ namespace System.Windows.Markup
         private static void FillPropertyElement(object obj, XElement e, string name, Context ctx)
         {
             var prop = FindProperty(obj.GetType(), name);
-            if (prop == null) throw new XamlParseException(obj.GetType().Name + " has no property " + name);
+            if (prop == null) { FillAttachedElement(obj, e, name, ctx); return; }
             var items = e.Elements().ToList();
             if (items.Count == 0) { prop.SetValue(obj, Convert(e.Value.Trim(), prop.PropertyType, ctx)); return; }
             if (items.Count == 1 && prop.CanWrite && prop.PropertyType.IsAssignableFrom(ResolveType(items[0].Name, ctx)))
@@ -162,6 +163,21 @@ namespace System.Windows.Markup
             }
             var current = prop.GetValue(obj);
             foreach (var item in items) AddItem(current, Build(item, ctx), item);
+        }
+
+        /// <summary>An attached property element (Interaction.Triggers, GestureService.GestureListener): its item is
+        /// given to the owner's Set{Name}(element, item), or its items are added to Get{Name}(element).</summary>
+        private static void FillAttachedElement(object obj, XElement e, string name, Context ctx)
+        {
+            var owner = ResolveType(XName.Get(e.Name.LocalName.Substring(0, e.Name.LocalName.IndexOf('.')), e.Name.NamespaceName), ctx);
+            var set = owner.GetMethod("Set" + name, BindingFlags.Public | BindingFlags.Static);
+            var get = owner.GetMethod("Get" + name, BindingFlags.Public | BindingFlags.Static);
+            if (set == null && get == null) throw new XamlParseException(obj.GetType().Name + " has no property " + name);
+            foreach (var item in e.Elements())
+            {
+                if (set != null) set.Invoke(null, new[] { obj, Build(item, ctx) });
+                else AddItem(get.Invoke(null, new[] { obj }), Build(item, ctx), item);
+            }
         }
 
         private static void AddItem(object target, object item, XElement e)
@@ -274,6 +290,7 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
+                    case "Converter": binding.Converter = (IValueConverter)Value(arg.Value, typeof(object), ctx, null); break;
                 }
             }
             return binding;

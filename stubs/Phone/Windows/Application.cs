@@ -25,6 +25,9 @@ namespace System.Windows
 
         public SilverlightHost Host { get; private set; }
 
+        /// <summary>The objects App.xaml lists there (its PhoneApplicationService).</summary>
+        public System.Collections.IList ApplicationLifetimeObjects { get; } = new List<object>();
+
         public UIElement RootVisual
         {
             get { return _rootVisual; }

@@ -28,7 +28,7 @@ namespace braleTo.QuestionAction.Helpers
             AdController.Instance.DownloadAdSettingsAsync(AdSettings.AdSettingsUri);
 
             var taskRepo = ServiceLocator.Current.GetInstance<ITaskRepository>();
-            taskRepo.UploadDefaultTasks(TaskAddAction.OverwriteCustomTasks);
+            taskRepo.UploadDefaultTasks(TaskAddAction.UploadIfNotExists);
 
             var gsRepo = ServiceLocator.Current.GetInstance<IGameSettingRepository>();
             gsRepo.SetDefaultSettings();

@@ -28,4 +28,18 @@ namespace Microsoft.Phone.Controls
         /// </summary>
         SystemTrayAndApplicationBars,
     }
+
+    /// <summary>
+    /// Applies a phone theme to the application whatever theme the phone is set to.
+    /// </summary>
+    public static class ThemeManager
+    {
+        /// <summary>
+        /// Sets the dark theme's colours in the application's resources.
+        /// </summary>
+        public static void ToDarkTheme()
+        {
+            Application.Current.Resources["PhoneBackgroundColor"] = System.Windows.Media.Colors.Black;
+        }
+    }
 }

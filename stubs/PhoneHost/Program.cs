@@ -1,0 +1,321 @@
+// Stand-in for the phone that runs the app (the start program, see DESIGN.md "The start: the phone host").
+// It reads the app's manifest, constructs App, raises Launching and navigates to the start page; then it
+// stands in for the screen and the touch: after each input line it prints the page shown, its DataContext's
+// public properties and any open prompt or message box. Input lines (stdin):
+//   CommandName [argument]  executes that ICommand of the DataContext (argument: a path such as Players[1],
+//                           or a literal for string, enum and Guid parameters)
+//   Path=value              sets a property (a text box, a check box, a list picker)
+//   ok | cancel             answers the open message box or prompt
+//   back                    the hardware back key
+//   deactivate | activate   leaves and resumes the app
+//   wait N                  lets N seconds pass on the UI thread
+// End of input closes the app.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using braleTo.QuestionAction;
+using Coding4Fun.Toolkit.Controls;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace PhoneHost
+{
+    internal static class Program
+    {
+        private static App _app;
+        private static PhoneApplicationService _service;
+        private static bool _closed;
+
+        private static int Main()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+            MessageBox.Answer = AnswerMessageBox;
+            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml"));
+            var startPage = (string)manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage");
+            try
+            {
+                _app = new App();
+                _service = _app.ApplicationLifetimeObjects.OfType<PhoneApplicationService>().Single();
+                _service.RaiseLaunching();
+                _app.RootFrame.Navigate(new Uri("/" + startPage, UriKind.Relative));
+                Dispatcher.Run();
+                Print();
+                string line;
+                while (!_closed && (line = ReadLine()) != null)
+                {
+                    if (line.Length == 0 || line.StartsWith("#")) continue;
+                    Input(line);
+                    Dispatcher.Run();
+                    if (!_closed) Print();
+                }
+                if (!_closed) _service.RaiseClosing();
+                Dispatcher.Run();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("the app stopped: " + e);
+                return 1;
+            }
+            Console.WriteLine("app closed");
+            return 0;
+        }
+
+        private static string ReadLine()
+        {
+            var line = Console.In.ReadLine();
+            if (line != null) Console.WriteLine("> " + line);
+            return line == null ? null : line.Trim();
+        }
+
+        private static object DataContext
+        {
+            get { var page = _app.RootFrame.Content as FrameworkElement; return page == null ? null : page.DataContext; }
+        }
+
+        private static void Input(string line)
+        {
+            try
+            {
+                var words = line.Split(new[] { ' ' }, 2);
+                int eq = line.IndexOf('=');
+                if (line == "ok" || line == "cancel") AnswerPrompt(line == "ok");
+                else if (line == "back") OnUiThread(() => { if (!_app.RootFrame.PressBackKey()) Close(); });
+                else if (line == "deactivate") OnUiThread(() => { _app.RootFrame.Deactivate(); _service.RaiseDeactivated(); });
+                else if (line == "activate") OnUiThread(() => { _service.RaiseActivated(); _app.RootFrame.Activate(); });
+                else if (words[0] == "wait" && words.Length == 2) Dispatcher.Wait(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
+                else if (eq > 0) SetPath(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
+                else ExecuteCommand(words[0], words.Length > 1 ? words[1].Trim() : null);
+            }
+            catch (HostInputException e)
+            {
+                Console.WriteLine("? " + e.Message);
+            }
+        }
+
+        /// <summary>Runs a tap's work on the UI thread, as the phone does: its exceptions go to the app's UnhandledException.</summary>
+        private static void OnUiThread(Action action)
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(action);
+            Dispatcher.Run();
+        }
+
+        private static void Close()
+        {
+            _service.RaiseClosing();
+            _closed = true;
+        }
+
+        #region Commands and paths
+
+        private static void ExecuteCommand(string name, string argument)
+        {
+            var context = DataContext ?? throw new HostInputException("the page has no DataContext");
+            var property = context.GetType().GetProperty(name);
+            var command = property == null ? null : property.GetValue(context) as ICommand;
+            if (command == null) throw new HostInputException("no command " + name + " on " + context.GetType().Name);
+            var type = command.GetType();
+            var parameterType = type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            object parameter = argument;
+            if (parameterType != null && argument != null)
+            {
+                object value;
+                parameter = TryResolve(context, argument, out value) && (value == null || parameterType.IsInstanceOfType(value))
+                    ? value : ConvertText(argument, parameterType);
+            }
+            if (!command.CanExecute(parameter))
+            {
+                Console.WriteLine(name + " is disabled");
+                return;
+            }
+            OnUiThread(() => command.Execute(parameter));
+        }
+
+        private static void SetPath(string path, string text)
+        {
+            var context = DataContext ?? throw new HostInputException("the page has no DataContext");
+            int dot = path.LastIndexOf('.');
+            var owner = dot < 0 ? context : Resolve(context, path.Substring(0, dot));
+            var name = path.Substring(dot + 1);
+            var property = owner == null ? null : owner.GetType().GetProperty(name);
+            if (property == null || !property.CanWrite) throw new HostInputException("no settable property " + path);
+            var value = ConvertText(text, property.PropertyType);
+            OnUiThread(() => property.SetValue(owner, value));
+        }
+
+        private static bool TryResolve(object root, string path, out object value)
+        {
+            try { value = Resolve(root, path); return true; }
+            catch (HostInputException) { value = null; return false; }
+        }
+
+        /// <summary>A path such as "TaskPackage.Tasks[0]" into the object.</summary>
+        private static object Resolve(object root, string path)
+        {
+            var value = root;
+            foreach (var part in path.Split('.'))
+            {
+                var m = Regex.Match(part, @"^(\w*)((?:\[\d+\])*)$");
+                if (!m.Success || value == null) throw new HostInputException("no path " + path);
+                if (m.Groups[1].Length > 0)
+                {
+                    var property = value.GetType().GetProperty(m.Groups[1].Value);
+                    if (property == null || property.GetIndexParameters().Length > 0) throw new HostInputException("no path " + path);
+                    value = property.GetValue(value);
+                }
+                foreach (Match index in Regex.Matches(m.Groups[2].Value, @"\d+"))
+                {
+                    var items = (value as IEnumerable)?.Cast<object>().ToList();
+                    int i = int.Parse(index.Value);
+                    if (items == null || i >= items.Count) throw new HostInputException("no item " + path);
+                    value = items[i];
+                }
+            }
+            return value;
+        }
+
+        private static object ConvertText(string text, Type type)
+        {
+            try
+            {
+                type = Nullable.GetUnderlyingType(type) ?? type;
+                if (type == typeof(string) || type == typeof(object)) return text;
+                if (type.IsEnum) return Enum.Parse(type, text, true);
+                if (type == typeof(Guid)) return Guid.Parse(text);
+                if (type == typeof(TimeSpan)) return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+                return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException)
+            {
+                throw new HostInputException("'" + text + "' is not a " + type.Name);
+            }
+        }
+
+        #endregion
+
+        #region Message boxes and prompts
+
+        /// <summary>MessageBox.Show blocks the app's code until the user answers: the next input line answers it.</summary>
+        private static MessageBoxResult AnswerMessageBox(string text, string caption, MessageBoxButton button)
+        {
+            Console.WriteLine("message box: " + (string.IsNullOrEmpty(caption) ? "" : "[" + caption + "] ") + text
+                              + (button == MessageBoxButton.OKCancel ? "  (ok / cancel)" : "  (ok)"));
+            while (true)
+            {
+                var line = ReadLine();
+                if (line == null) return MessageBoxResult.None;
+                if (line == "ok") return MessageBoxResult.OK;
+                if (line == "cancel" && button == MessageBoxButton.OKCancel) return MessageBoxResult.Cancel;
+                Console.WriteLine("? the message box waits: " + (button == MessageBoxButton.OKCancel ? "ok or cancel" : "ok"));
+            }
+        }
+
+        private static void AnswerPrompt(bool ok)
+        {
+            var prompt = MessagePrompt.Open;
+            if (prompt == null) throw new HostInputException("no prompt is open");
+            OnUiThread(() => prompt.Answer(ok));
+        }
+
+        #endregion
+
+        #region Printing
+
+        private static void Print()
+        {
+            var page = _app.RootFrame.Content;
+            if (page == null)
+            {
+                Console.WriteLine("(no page)");
+                return;
+            }
+            Console.WriteLine("== " + page.GetType().Name + "  " + _app.RootFrame.CurrentSource);
+            var context = DataContext;
+            if (context != null)
+            {
+                var commands = context.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+                    .Select(p => new { p.Name, Command = p.GetValue(context) as ICommand })
+                    .Where(c => c.Command != null)
+                    .Select(c => c.Name + (c.Command.GetType().IsGenericType ? " <" + c.Command.GetType().GetGenericArguments()[0].Name + ">" : ""));
+                foreach (var property in Properties(context.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
+                    PrintValue("  ", property.Name, Get(property, context), 0);
+                Console.WriteLine("  commands: " + string.Join(", ", commands));
+            }
+            var prompt = MessagePrompt.Open;
+            if (prompt != null)
+            {
+                Console.WriteLine("prompt: " + (prompt.Title ?? "") + " " + (prompt.Message ?? "")
+                                  + (prompt.Body == null ? "" : " [" + prompt.Body.GetType().Name + "]") + "  (ok / cancel)");
+            }
+        }
+
+        private static PropertyInfo[] Properties(Type type)
+        {
+            return type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0 && p.CanRead).ToArray();
+        }
+
+        private static object Get(PropertyInfo property, object owner)
+        {
+            try { return property.GetValue(owner); }
+            catch (TargetInvocationException e) { return "(" + e.InnerException.GetType().Name + ")"; }
+        }
+
+        private static bool IsScalar(object value)
+        {
+            var type = value.GetType();
+            return value is string || type.IsPrimitive || type.IsEnum || value is Guid || value is DateTime || value is TimeSpan || value is decimal;
+        }
+
+        private static string Scalar(object value)
+        {
+            return value == null ? "null" : value is IFormattable ? ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture) : value.ToString();
+        }
+
+        /// <summary>Scalars on one line; collections item by item with their index; objects member by member, one line from the third level on.</summary>
+        private static void PrintValue(string indent, string name, object value, int depth)
+        {
+            if (value == null || IsScalar(value))
+            {
+                Console.WriteLine(indent + name + " = " + Scalar(value));
+            }
+            else if (value is IEnumerable)
+            {
+                var items = ((IEnumerable)value).Cast<object>().ToList();
+                Console.WriteLine(indent + name + ": " + items.Count + " item(s)");
+                for (int i = 0; i < items.Count; i++) PrintValue(indent + "  ", "[" + i + "]", items[i], depth + 1);
+            }
+            else if (depth >= 2)
+            {
+                Console.WriteLine(indent + name + " = { " + string.Join(", ", Properties(value.GetType()).Select(p => Brief(p, value))) + " }");
+            }
+            else
+            {
+                Console.WriteLine(indent + name + ":");
+                foreach (var property in Properties(value.GetType())) PrintValue(indent + "  ", property.Name, Get(property, value), depth + 1);
+            }
+        }
+
+        private static string Brief(PropertyInfo property, object owner)
+        {
+            var value = Get(property, owner);
+            if (value == null || IsScalar(value)) return property.Name + "=" + Scalar(value);
+            if (value is IEnumerable) return property.Name + "=(" + ((IEnumerable)value).Cast<object>().Count() + " items)";
+            return property.Name + "=" + value.GetType().Name;
+        }
+
+        #endregion
+
+        private sealed class HostInputException : Exception
+        {
+            public HostInputException(string message) : base(message) { }
+        }
+    }
+}
