@@ -179,20 +179,6 @@ namespace Microsoft.Phone.Controls
             return true;
         }
 
-        /// <summary>The app leaves the foreground (for the host): the page shown is navigated from, to outside the app.</summary>
-        public void Deactivate()
-        {
-            var page = Content as PhoneApplicationPage;
-            if (page != null) page.NavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")) { NavigationMode = NavigationMode.New });
-        }
-
-        /// <summary>The app comes back (for the host): the page shown is navigated to again, as when going back to it.</summary>
-        public void Activate()
-        {
-            var page = Content as PhoneApplicationPage;
-            if (page != null) page.NavigatedTo(new NavigationEventArgs(page, CurrentSource) { NavigationMode = NavigationMode.Back });
-        }
-
         private void Go(Uri uri, NavigationMode mode)
         {
             var old = Content as PhoneApplicationPage;

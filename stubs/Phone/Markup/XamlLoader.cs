@@ -290,7 +290,6 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
-                    case "Converter": binding.Converter = (IValueConverter)Value(arg.Value, typeof(object), ctx, null); break;
                 }
             }
             return binding;

@@ -25,13 +25,6 @@ namespace System.Windows.Data
         public object Source { get; set; }
         public BindingMode Mode { get; set; }
         public string ElementName { get; set; }
-        public IValueConverter Converter { get; set; }
-    }
-
-    public interface IValueConverter
-    {
-        object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture);
-        object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture);
     }
 
     public sealed class BindingExpression
@@ -97,7 +90,6 @@ namespace System.Windows.Data
                     value = index < list.Count ? list[index] : null;
                 }
             }
-            if (_binding.Converter != null) value = _binding.Converter.Convert(value, _property.PropertyType, null, System.Globalization.CultureInfo.CurrentCulture);
             if (value is string && _property.PropertyType != typeof(string) && _property.PropertyType != typeof(object))
                 value = XamlLoader.Convert((string)value, _property.PropertyType, null);
             if (value == null && _property.PropertyType.IsValueType) return;
