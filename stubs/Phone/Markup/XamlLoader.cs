@@ -94,7 +94,7 @@ namespace System.Windows.Markup
         private static object Build(XElement e, Context ctx)
         {
             var type = ResolveType(e.Name, ctx);
-            if (type == typeof(string) || type.IsPrimitive) return Convert(e.Value, type, ctx);
+            if (type == typeof(string) || type.IsValueType) return Convert(e.Value.Trim(), type, ctx);
             var obj = Activator.CreateInstance(type);
             var template = obj as FrameworkTemplate;
             if (template != null)
@@ -130,6 +130,7 @@ namespace System.Windows.Markup
                         continue;
                     }
                     if (a.Name.Namespace != XNamespace.None && !a.Name.LocalName.Contains('.')) continue; // designer attributes
+                    if (a.Name.LocalName == "Name" && obj is FrameworkElement) ctx.Names[a.Value] = obj;
                     SetMember(obj, a.Name, a.Value, ctx);
                 }
                 foreach (var child in e.Elements())
@@ -290,6 +291,7 @@ namespace System.Windows.Markup
                     case "Source": binding.Source = Value(arg.Value, typeof(object), ctx, null); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), arg.Value); break;
                     case "ElementName": binding.ElementName = arg.Value; break;
+                    default: throw new XamlParseException("Binding " + arg.Key + " is not supported: " + value);
                 }
             }
             return binding;
