@@ -44,6 +44,7 @@ namespace PhoneHost
             {
                 _app = new App();
                 _service = _app.ApplicationLifetimeObjects.OfType<PhoneApplicationService>().Single();
+                _service.Closing += (sender, e) => _closed = true;
                 _service.RaiseLaunching();
                 _app.RootFrame.Navigate(new Uri("/" + startPage, UriKind.Relative));
                 Dispatcher.Run();
@@ -87,9 +88,9 @@ namespace PhoneHost
                 var words = line.Split(new[] { ' ' }, 2);
                 int eq = line.IndexOf('=');
                 if (line == "ok" || line == "cancel") AnswerPrompt(line == "ok");
-                else if (line == "back") OnUiThread(() => { if (!_app.RootFrame.PressBackKey()) Close(); });
-                else if (line == "deactivate") OnUiThread(() => { _app.RootFrame.Deactivate(); _service.RaiseDeactivated(); });
-                else if (line == "activate") OnUiThread(() => { _service.RaiseActivated(); _app.RootFrame.Activate(); });
+                else if (line == "back") OnUiThread(_app.RootFrame.PressBackKey);
+                else if (line == "deactivate") OnUiThread(_service.RaiseDeactivated);
+                else if (line == "activate") OnUiThread(_service.RaiseActivated);
                 else if (words[0] == "wait" && words.Length == 2) Dispatcher.Wait(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
                 else if (eq > 0) SetPath(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
                 else ExecuteCommand(words[0], words.Length > 1 ? words[1].Trim() : null);
@@ -105,12 +106,6 @@ namespace PhoneHost
         {
             Deployment.Current.Dispatcher.BeginInvoke(action);
             Dispatcher.Run();
-        }
-
-        private static void Close()
-        {
-            _service.RaiseClosing();
-            _closed = true;
         }
 
         #region Commands and paths
@@ -219,9 +214,17 @@ namespace PhoneHost
 
         private static void AnswerPrompt(bool ok)
         {
-            var prompt = MessagePrompt.Open;
-            if (prompt == null) throw new HostInputException("no prompt is open");
-            OnUiThread(() => prompt.Answer(ok));
+            var prompt = MessagePrompt.Current;
+            if (prompt == null) throw new HostInputException("no message box or prompt is open");
+            if (ok ? !HasOkButton(prompt) : !prompt.IsCancelVisible)
+                throw new HostInputException("this prompt has no " + (ok ? "ok" : "cancel") + " button: use the commands of its body");
+            OnUiThread(() => prompt.OnCompleted(new PopUpEventArgs<string, PopUpResult> { PopUpResult = ok ? PopUpResult.Ok : PopUpResult.Cancelled }));
+        }
+
+        /// <summary>A prompt given the theme's MsgPropmtNoOkButton template has its buttons in its body.</summary>
+        private static bool HasOkButton(MessagePrompt prompt)
+        {
+            return prompt.Template == null || prompt.Template != Application.Current.Resources["MsgPropmtNoOkButton"];
         }
 
         #endregion
@@ -249,11 +252,12 @@ namespace PhoneHost
                     PrintValue("  ", property.Name, Get(property, context), 0);
                 Console.WriteLine("  commands: " + string.Join(", ", commands));
             }
-            var prompt = MessagePrompt.Open;
+            var prompt = MessagePrompt.Current;
             if (prompt != null)
             {
-                Console.WriteLine("prompt: " + (prompt.Title ?? "") + " " + (prompt.Message ?? "")
-                                  + (prompt.Body == null ? "" : " [" + prompt.Body.GetType().Name + "]") + "  (ok / cancel)");
+                var buttons = string.Join(" / ", new[] { HasOkButton(prompt) ? "ok" : null, prompt.IsCancelVisible ? "cancel" : null }.Where(b => b != null));
+                Console.WriteLine("prompt: " + (prompt.Message ?? "") + (prompt.Body == null ? "" : "[" + prompt.Body.GetType().Name + "]")
+                                  + (buttons.Length > 0 ? "  (" + buttons + ")" : "  (its body's commands)"));
             }
         }
 

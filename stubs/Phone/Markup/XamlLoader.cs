@@ -166,8 +166,9 @@ namespace System.Windows.Markup
             foreach (var item in items) AddItem(current, Build(item, ctx), item);
         }
 
-        /// <summary>An attached property element (Interaction.Triggers, GestureService.GestureListener): its item is
-        /// given to the owner's Set{Name}(element, item), or its items are added to Get{Name}(element).</summary>
+        /// <summary>An attached property element (Interaction.Triggers, GestureService.GestureListener): its item is given to
+        /// the owner's Set{Name}(element, item); else its items are added to the list Get{Name}(element) returns, or its
+        /// one item's attributes fill the object Get{Name}(element) returns.</summary>
         private static void FillAttachedElement(object obj, XElement e, string name, Context ctx)
         {
             var owner = ResolveType(XName.Get(e.Name.LocalName.Substring(0, e.Name.LocalName.IndexOf('.')), e.Name.NamespaceName), ctx);
@@ -177,7 +178,8 @@ namespace System.Windows.Markup
             foreach (var item in e.Elements())
             {
                 if (set != null) set.Invoke(null, new[] { obj, Build(item, ctx) });
-                else AddItem(get.Invoke(null, new[] { obj }), Build(item, ctx), item);
+                else if (get.Invoke(null, new[] { obj }) is IList list) AddItem(list, Build(item, ctx), item);
+                else Fill(get.Invoke(null, new[] { obj }), item, ctx);
             }
         }
 
