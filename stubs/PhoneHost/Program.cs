@@ -1,7 +1,8 @@
 // Stand-in for the phone that runs the app (the start program, see DESIGN.md "The start: the phone host").
 // It reads the app's manifest, constructs App, raises Launching and navigates to the start page; then it
 // stands in for the screen and the touch: after each input line it prints the page shown, its DataContext's
-// public properties and any open prompt or message box. Input lines (stdin):
+// public properties (as "Path = value" lines; while the same page stays shown, the lines that changed) and
+// any open prompt or message box. Input lines (stdin):
 //   CommandName [argument]  executes that ICommand of the DataContext (argument: a path such as Players[1],
 //                           or a literal for string, enum and Guid parameters)
 //   Path=value              sets a property (a text box, a check box, a list picker)
@@ -12,6 +13,7 @@
 // End of input closes the app.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -33,6 +35,8 @@ namespace PhoneHost
         private static App _app;
         private static PhoneApplicationService _service;
         private static bool _closed;
+        private static object _shownPage;
+        private static HashSet<string> _shownLines = new HashSet<string>();
 
         private static int Main()
         {
@@ -231,6 +235,7 @@ namespace PhoneHost
 
         #region Printing
 
+        /// <summary>The page and its DataContext's properties, one "Path = value" line each; while the same page stays, only the lines that changed.</summary>
         private static void Print()
         {
             var page = _app.RootFrame.Content;
@@ -239,19 +244,26 @@ namespace PhoneHost
                 Console.WriteLine("(no page)");
                 return;
             }
-            Console.WriteLine("== " + page.GetType().Name + "  " + _app.RootFrame.CurrentSource);
             var context = DataContext;
+            var lines = new List<string>();
             if (context != null)
+                foreach (var property in Properties(context.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
+                    Lines(lines, property.Name, Get(property, context), 0);
+            bool samePage = page == _shownPage;
+            Console.WriteLine("== " + page.GetType().Name + "  " + _app.RootFrame.CurrentSource + (samePage ? "  (what changed)" : ""));
+            foreach (var line in samePage ? lines.Where(l => !_shownLines.Contains(l)) : lines) Console.WriteLine("  " + line);
+            if (samePage) foreach (var gone in _shownLines.Where(l => l.Contains("[") && !lines.Contains(l))) Console.WriteLine("  (gone) " + gone);
+            if (context != null && !samePage)
             {
-                var commands = context.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+                var commands = Properties(context.GetType())
+                    .Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType))
                     .Select(p => new { p.Name, Command = p.GetValue(context) as ICommand })
                     .Where(c => c.Command != null)
                     .Select(c => c.Name + (c.Command.GetType().IsGenericType ? " <" + c.Command.GetType().GetGenericArguments()[0].Name + ">" : ""));
-                foreach (var property in Properties(context.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
-                    PrintValue("  ", property.Name, Get(property, context), 0);
                 Console.WriteLine("  commands: " + string.Join(", ", commands));
             }
+            _shownPage = page;
+            _shownLines = new HashSet<string>(lines);
             var prompt = MessagePrompt.Current;
             if (prompt != null)
             {
@@ -283,36 +295,38 @@ namespace PhoneHost
             return value == null ? "null" : value is IFormattable ? ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture) : value.ToString();
         }
 
-        /// <summary>Scalars on one line; collections item by item with their index; objects member by member, one line from the third level on.</summary>
-        private static void PrintValue(string indent, string name, object value, int depth)
+        /// <summary>Scalars as "Path = value"; collections item by item with their index, each item on one line;
+        /// objects member by member, on one line from the third level on.</summary>
+        private static void Lines(List<string> lines, string path, object value, int depth)
         {
             if (value == null || IsScalar(value))
             {
-                Console.WriteLine(indent + name + " = " + Scalar(value));
+                lines.Add(path + " = " + Scalar(value));
             }
             else if (value is IEnumerable)
             {
                 var items = ((IEnumerable)value).Cast<object>().ToList();
-                Console.WriteLine(indent + name + ": " + items.Count + " item(s)");
-                for (int i = 0; i < items.Count; i++) PrintValue(indent + "  ", "[" + i + "]", items[i], depth + 1);
+                lines.Add(path + ".Count = " + items.Count);
+                for (int i = 0; i < items.Count; i++) lines.Add(path + "[" + i + "] = " + Brief(items[i]));
             }
             else if (depth >= 2)
             {
-                Console.WriteLine(indent + name + " = { " + string.Join(", ", Properties(value.GetType()).Select(p => Brief(p, value))) + " }");
+                lines.Add(path + " = " + Brief(value));
             }
             else
             {
-                Console.WriteLine(indent + name + ":");
-                foreach (var property in Properties(value.GetType())) PrintValue(indent + "  ", property.Name, Get(property, value), depth + 1);
+                foreach (var property in Properties(value.GetType())) Lines(lines, path + "." + property.Name, Get(property, value), depth + 1);
             }
         }
 
-        private static string Brief(PropertyInfo property, object owner)
+        private static string Brief(object value)
         {
-            var value = Get(property, owner);
-            if (value == null || IsScalar(value)) return property.Name + "=" + Scalar(value);
-            if (value is IEnumerable) return property.Name + "=(" + ((IEnumerable)value).Cast<object>().Count() + " items)";
-            return property.Name + "=" + value.GetType().Name;
+            if (value == null || IsScalar(value)) return Scalar(value);
+            return "{ " + string.Join(", ", Properties(value.GetType()).Select(p =>
+            {
+                var v = Get(p, value);
+                return p.Name + "=" + (v == null || IsScalar(v) ? Scalar(v) : v is IEnumerable ? "(" + ((IEnumerable)v).Cast<object>().Count() + " items)" : v.GetType().Name);
+            })) + " }";
         }
 
         #endregion
