@@ -193,7 +193,7 @@ namespace PhoneHost
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException)
             {
-                throw new HostInputException("'" + text + "' is not a " + type.Name);
+                throw new HostInputException("'" + text + "' is not a " + type.Name + (type.IsEnum ? " (" + string.Join(", ", Enum.GetNames(type)) + ")" : ""));
             }
         }
 
@@ -252,7 +252,8 @@ namespace PhoneHost
             bool samePage = page == _shownPage;
             Console.WriteLine("== " + page.GetType().Name + "  " + _app.RootFrame.CurrentSource + (samePage ? "  (what changed)" : ""));
             foreach (var line in samePage ? lines.Where(l => !_shownLines.Contains(l)) : lines) Console.WriteLine("  " + line);
-            if (samePage) foreach (var gone in _shownLines.Where(l => l.Contains("[") && !lines.Contains(l))) Console.WriteLine("  (gone) " + gone);
+            var paths = new HashSet<string>(lines.Select(l => l.Substring(0, l.IndexOf(" = "))));
+            if (samePage) foreach (var gone in _shownLines.Where(l => !paths.Contains(l.Substring(0, l.IndexOf(" = "))))) Console.WriteLine("  (gone) " + gone);
             if (context != null && !samePage)
             {
                 var commands = Properties(context.GetType())
@@ -299,9 +300,9 @@ namespace PhoneHost
         /// objects member by member, on one line from the third level on.</summary>
         private static void Lines(List<string> lines, string path, object value, int depth)
         {
-            if (value == null || IsScalar(value))
+            if (value == null || IsScalar(value) || value is DependencyObject)
             {
-                lines.Add(path + " = " + Scalar(value));
+                lines.Add(path + " = " + (value is DependencyObject ? value.GetType().Name : Scalar(value)));
             }
             else if (value is IEnumerable)
             {

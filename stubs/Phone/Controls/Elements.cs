@@ -182,6 +182,7 @@ namespace System.Windows.Controls
                 if (Equals(_selectedItem, value)) return;
                 var old = _selectedItem;
                 _selectedItem = value;
+                System.Windows.Data.BindingExpression.UpdateSource(this, "SelectedItem");
                 if (SelectionChanged != null)
                     SelectionChanged(this, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, value == null ? new object[0] : new[] { value }));
             }
@@ -190,7 +191,7 @@ namespace System.Windows.Controls
         public int SelectedIndex
         {
             get { return _selectedItem == null ? -1 : Items.IndexOf(_selectedItem); }
-            set { SelectedItem = value < 0 ? null : Items[value]; }
+            set { SelectedItem = value < 0 || value >= Items.Count ? null : Items[value]; }
         }
 
         public event SelectionChangedEventHandler SelectionChanged;

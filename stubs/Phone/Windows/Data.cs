@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's System.Windows.Data bindings, one way: a bound property takes the value
 // at the binding's path of its Source (or of the element's DataContext), again whenever the
-// DataContext or a property on the path changes (INotifyPropertyChanged); through its Converter if it has one.
+// DataContext or a property on the path changes (INotifyPropertyChanged); through its Converter if it has one. A TwoWay binding also
+// writes back the value of a control that changes it itself (ListBox.SelectedItem).
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -63,6 +64,21 @@ namespace System.Windows.Data
             var fe = element as FrameworkElement;
             if (fe != null && fe.Bindings != null) foreach (var b in fe.Bindings.ToArray()) b.Refresh();
             foreach (var child in element.TreeChildren) RefreshTree(child);
+        }
+
+        /// <summary>A TwoWay binding of the element's property hands the property's new value back to the path of its source.</summary>
+        internal static void UpdateSource(FrameworkElement target, string property)
+        {
+            if (target.Bindings == null) return;
+            foreach (var b in target.Bindings.ToArray())
+            {
+                if (b._binding.Mode != BindingMode.TwoWay || b._property.Name != property) continue;
+                var parts = b._binding.Path.Path.Split('.');
+                var source = b._binding.Source ?? target.DataContext;
+                for (int i = 0; i < parts.Length - 1 && source != null; i++) source = source.GetType().GetProperty(parts[i]).GetValue(source);
+                var p = source == null ? null : source.GetType().GetProperty(parts[parts.Length - 1]);
+                if (p != null && p.CanWrite) p.SetValue(source, b._property.GetValue(target));
+            }
         }
 
         private void Refresh()
