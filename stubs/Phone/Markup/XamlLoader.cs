@@ -4,6 +4,7 @@
 // elements by tag and xmlns, attribute values converted by type, property elements, content
 // properties, attached properties (kept), x:Name (FindName), x:Key resources, event attributes wired
 // to the root object's methods, {StaticResource}, {Binding} (with a Converter), {x:Null}.
+// Attached property elements (Interaction.Triggers, GestureService.GestureListener) go to the owner's Set/Get methods.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -153,7 +154,7 @@ namespace System.Windows.Markup
         private static void FillPropertyElement(object obj, XElement e, string name, Context ctx)
         {
             var prop = FindProperty(obj.GetType(), name);
-            if (prop == null) throw new XamlParseException(obj.GetType().Name + " has no property " + name);
+            if (prop == null) { FillAttachedElement(obj, e, name, ctx); return; }
             var items = e.Elements().ToList();
             if (items.Count == 0) { prop.SetValue(obj, Convert(e.Value.Trim(), prop.PropertyType, ctx)); return; }
             if (items.Count == 1 && prop.CanWrite && prop.PropertyType.IsAssignableFrom(ResolveType(items[0].Name, ctx)))
@@ -163,6 +164,23 @@ namespace System.Windows.Markup
             }
             var current = prop.GetValue(obj);
             foreach (var item in items) AddItem(current, Build(item, ctx), item);
+        }
+
+        /// <summary>An attached property element (Interaction.Triggers, GestureService.GestureListener): its item is given to
+        /// the owner's Set{Name}(element, item); else its items are added to the list Get{Name}(element) returns, or its
+        /// one item's attributes fill the object Get{Name}(element) returns.</summary>
+        private static void FillAttachedElement(object obj, XElement e, string name, Context ctx)
+        {
+            var owner = ResolveType(XName.Get(e.Name.LocalName.Substring(0, e.Name.LocalName.IndexOf('.')), e.Name.NamespaceName), ctx);
+            var set = owner.GetMethod("Set" + name, BindingFlags.Public | BindingFlags.Static);
+            var get = owner.GetMethod("Get" + name, BindingFlags.Public | BindingFlags.Static);
+            if (set == null && get == null) throw new XamlParseException(obj.GetType().Name + " has no property " + name);
+            foreach (var item in e.Elements())
+            {
+                if (set != null) set.Invoke(null, new[] { obj, Build(item, ctx) });
+                else if (get.Invoke(null, new[] { obj }) is IList list) AddItem(list, Build(item, ctx), item);
+                else Fill(get.Invoke(null, new[] { obj }), item, ctx);
+            }
         }
 
         private static void AddItem(object target, object item, XElement e)
