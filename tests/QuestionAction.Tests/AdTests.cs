@@ -7,8 +7,11 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Linq;
+using Begun.Ads.WindowsPhone7;
 using braleTo.Common.Ads;
 using braleTo.Common.Ads.AdProviders.Plus1;
 using braleTo.Common.Ads.AdProviders.SupportAd;
@@ -146,6 +149,37 @@ namespace QuestionAction.Tests
             Assert.Equal(SupportAdProvider.SupportAdCode, shown.AdType);
             Assert.IsType<SupportControl>(shown.AdControl);
             Assert.Equal(new UIElement[] { shown.AdControl }, children);
+        }
+
+        [Fact]
+        public void BegunRunsItsPageInTheBrowserOfItsDefaultTemplate()
+        {
+            // On a machine with a network interface up the SDK opens its page (the stand-in browser loads nothing) and
+            // waits for the page's script: it reports nothing, so the banner keeps it and does not fall over
+            AdController.Instance.AdSettings = new AdSettings { ShowAds = true, BegunProbability = 1000, SupportDeveloperProbability = 1 };
+            if (Application.Current == null) new Application();
+            var banner = new AdControl { BegunPadId = "1", BegunBlockId = "2", HelpDevelopersAppId = "4" };
+            var shown = false;
+            banner.OnAdShown += (sender, args) => shown = true;
+            var frame = new PhoneApplicationFrame { Content = banner };
+            WebBrowser browser = null;
+
+            Assert.True(Dispatcher.RunUntil(() =>
+            {
+                var begun = ((Grid)banner.Content).Children.OfType<BegunAdvertising>().SingleOrDefault();
+                var root = begun == null ? null : (Grid)VisualTreeHelper.GetChild(begun, 0);
+                browser = root == null ? null : (WebBrowser)root.FindName("wBrowser");
+                return browser != null && browser.Source != null;
+            }, Timeout));
+            Dispatcher.Run();
+
+            Assert.StartsWith("http://appsmobile.begun.ru/windows.html?", browser.Source.ToString());
+            Assert.EndsWith("&bgColor=0|0|0", browser.Source.ToString());
+            Assert.IsType<Rectangle>(((Grid)browser.Parent).FindName("AlwaysWithWings"));
+            Assert.False(shown);
+            Assert.IsType<BegunAdvertising>(((Grid)banner.Content).Children.Single());
+            frame.Content = null;
+            Dispatcher.Run();
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 // Stand-in for Silverlight's System.Windows.Controls base controls: Control, ContentControl,
 // UserControl, Panel (its Children are the element tree), Grid, StackPanel, Canvas, Border and
-// Page. Properties are kept; no layout or rendering is done.
+// Page. Properties are kept; no layout or rendering is done. A control without a Template takes the
+// one of its default style: the Style for its DefaultStyleKey type in that assembly's Themes/generic.xaml.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -41,11 +43,21 @@ namespace System.Windows.Controls
             if (loaded && !_templateApplied)
             {
                 _templateApplied = true;
+                if (Template == null && DefaultStyleKey is Type) Template = DefaultTemplate((Type)DefaultStyleKey);
                 if (Template != null) _templateRoot = Template.LoadContent() as FrameworkElement;
                 OnApplyTemplate();
             }
             base.RaiseLoaded(loaded);
         }
+
+        private static ControlTemplate DefaultTemplate(Type type)
+        {
+            var generic = new ResourceDictionary { Source = new Uri("/" + type.Assembly.GetName().Name + ";component/Themes/generic.xaml", UriKind.Relative) };
+            return (ControlTemplate)((Style)generic[type]).Setters.First(s => s.Property == "Template").Value;
+        }
+
+        /// <summary>The root of the applied template (the control's visual child).</summary>
+        internal FrameworkElement TemplateRoot { get { return _templateRoot; } }
 
         public virtual void OnApplyTemplate() { }
 
@@ -222,8 +234,17 @@ namespace System.Windows
         public double BottomLeft { get; set; }
     }
 
+    [ContentProperty("Setters")]
     public class Style : DependencyObject
     {
+        public Style() { Setters = new Collection<Setter>(); }
         public Type TargetType { get; set; }
+        public Collection<Setter> Setters { get; private set; }
+    }
+
+    public class Setter
+    {
+        public string Property { get; set; }
+        public object Value { get; set; }
     }
 }

@@ -45,6 +45,7 @@ namespace System.Windows.Markup
         {
             public object Root;
             public Assembly Assembly;
+            public XElement Element;
             public readonly Dictionary<string, object> Names = new Dictionary<string, object>();
             public readonly List<object> Scopes = new List<object>();
         }
@@ -118,6 +119,7 @@ namespace System.Windows.Markup
         private static void Fill(object obj, XElement e, Context ctx)
         {
             ctx.Scopes.Add(obj);
+            ctx.Element = e;
             try
             {
                 foreach (var a in e.Attributes())
@@ -326,7 +328,7 @@ namespace System.Windows.Markup
             if (type == typeof(Brush) || type == typeof(SolidColorBrush)) return new SolidColorBrush(Color.Parse(s));
             if (type == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
             if (type == typeof(ImageSource)) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
-            if (type == typeof(Type)) return ResolveType(XName.Get(s, Presentation), ctx);
+            if (type == typeof(Type)) return ResolveType(s.Contains(':') ? ctx.Element.GetNamespaceOfPrefix(s.Split(':')[0]) + s.Split(':')[1] : XName.Get(s, Presentation), ctx);
             if (type == typeof(GridLength))
             {
                 if (s == "Auto") return GridLength.Auto;

@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's System.Windows.Application and ResourceDictionary: the current
-// application, its resources, its root visual, the UI thread's unhandled exceptions, and
+// application, its resources (with the phone's theme resource that the code reads: the dark theme's
+// background colour), its root visual, the UI thread's unhandled exceptions, and
 // LoadComponent (the XAML stand-in's run-time loader, see Markup/XamlLoader.cs).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,6 +15,7 @@ namespace System.Windows
         {
             Current = this;
             Resources = new ResourceDictionary();
+            Resources["PhoneBackgroundColor"] = Media.Colors.Black;
             Host = new SilverlightHost();
         }
 

@@ -98,6 +98,12 @@ namespace System.Windows.Media
             return e == null ? null : e.TreeParent;
         }
 
+        /// <summary>A templated control's visual child: the root of its applied template.</summary>
+        public static DependencyObject GetChild(DependencyObject reference, int childIndex)
+        {
+            return ((Controls.Control)reference).TemplateRoot;
+        }
+
         /// <summary>No layout is computed, so no element has known bounds and none is found at a point or area.</summary>
         public static IEnumerable<UIElement> FindElementsInHostCoordinates(Rect intersectingRect, UIElement subtree)
         {
