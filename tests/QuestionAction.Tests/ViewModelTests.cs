@@ -385,8 +385,10 @@ namespace QuestionAction.Tests
             albums.RateGameCommand.Execute(null);
             Assert.Equal("Light,Medium,Hardcore,ForTwo:locked,HandMade", locks());
 
+            albums.SelectedAlbum = albums.Albums.Single(x => x.Code == "Hardcore");
             albums.EditAlbumCommand.Execute(null);
             Assert.Equal("/Views/TaskPackagePage.xaml", Shown());
+            Assert.Equal("Hardcore", Locator.TaskPackage.PackageCode);
         }
 
         [Fact]
