@@ -16,13 +16,6 @@ namespace QuestionAction.Tests
     [Collection("Storage")]
     public class CoreTests : IDisposable
     {
-        static readonly string[] Keys = TaskRepository.TaskPackageCodes.Concat(new[]
-        {
-            TaskRepository.TasksKey, AppSettingRepository.CommonSettingsKey, GameGameSettingRepository.SettingsKey,
-            GameGameSettingRepository.LastPlayedSettings, GameRepository.GameKey, GameRepository.LastPlayedPlayersKey,
-            GameRepository.GameResultKey, RateRepository.Rated
-        }).ToArray();
-
         readonly IsolatedStorageAccessor _storage = new IsolatedStorageAccessor(new CommonSerializer());
         readonly TaskRepository _tasks;
 
@@ -34,7 +27,7 @@ namespace QuestionAction.Tests
 
         public void Dispose()
         {
-            foreach (var key in Keys) _storage.Remove(key);
+            TestStorage.Clear(_storage);
         }
 
         static List<string> Codes(params string[] codes) => codes.ToList();

@@ -56,12 +56,7 @@ namespace QuestionAction.Tests
 
         static void ClearStorage()
         {
-            foreach (var key in TaskRepository.TaskPackageCodes.Concat(new[]
-            {
-                TaskRepository.TasksKey, AppSettingRepository.CommonSettingsKey, GameGameSettingRepository.SettingsKey,
-                GameGameSettingRepository.LastPlayedSettings, GameRepository.GameKey, GameRepository.LastPlayedPlayersKey,
-                GameRepository.GameResultKey, RateRepository.Rated
-            })) Get<IIsolatedStorageAccessor>().Remove(key);
+            TestStorage.Clear(Get<IIsolatedStorageAccessor>());
         }
 
         T Show<T>() where T : PhoneApplicationPage

@@ -28,13 +28,6 @@ namespace QuestionAction.Tests
     [Collection("Storage")]
     public class ViewModelTests : IDisposable
     {
-        static readonly string[] Keys = TaskRepository.TaskPackageCodes.Concat(new[]
-        {
-            TaskRepository.TasksKey, AppSettingRepository.CommonSettingsKey, GameGameSettingRepository.SettingsKey,
-            GameGameSettingRepository.LastPlayedSettings, GameRepository.GameKey, GameRepository.LastPlayedPlayersKey,
-            GameRepository.GameResultKey, RateRepository.Rated
-        }).ToArray();
-
         static readonly PhoneApplicationFrame Frame = new PhoneApplicationFrame();
         static readonly List<string> Pages = new List<string>();
         static readonly ViewModelLocator Locator;
@@ -74,7 +67,7 @@ namespace QuestionAction.Tests
 
         static void ClearStorage()
         {
-            foreach (var key in Keys) Get<IIsolatedStorageAccessor>().Remove(key);
+            TestStorage.Clear(Get<IIsolatedStorageAccessor>());
         }
 
         static string Shown()
