@@ -6,6 +6,7 @@
 //   CommandName [argument]  executes that ICommand of the DataContext (argument: a path such as Players[1],
 //                           or a literal for string, enum and Guid parameters)
 //   Path=value              sets a property (a text box, a check box, a list picker)
+//                           (of the open prompt's body where it has a DataContext of its own)
 //   ok | cancel             answers the open message box or prompt
 //   back                    the hardware back key
 //   deactivate | activate   leaves and resumes the app
@@ -20,6 +21,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -85,6 +87,16 @@ namespace PhoneHost
             get { var page = _app.RootFrame.Content as FrameworkElement; return page == null ? null : page.DataContext; }
         }
 
+        /// <summary>The DataContext of the open prompt's body where it has one of its own (the hide-task question's).</summary>
+        private static object PromptContext
+        {
+            get
+            {
+                var body = MessagePrompt.Current == null ? null : MessagePrompt.Current.Body as FrameworkElement;
+                return body != null && body.DataContext != null && body.DataContext != DataContext ? body.DataContext : null;
+            }
+        }
+
         private static void Input(string line)
         {
             try
@@ -139,7 +151,7 @@ namespace PhoneHost
 
         private static void SetPath(string path, string text)
         {
-            var context = DataContext ?? throw new HostInputException("the page has no DataContext");
+            var context = PromptContext ?? DataContext ?? throw new HostInputException("the page has no DataContext");
             int dot = path.LastIndexOf('.');
             var owner = dot < 0 ? context : Resolve(context, path.Substring(0, dot));
             var name = path.Substring(dot + 1);
@@ -245,10 +257,7 @@ namespace PhoneHost
                 return;
             }
             var context = DataContext;
-            var lines = new List<string>();
-            if (context != null)
-                foreach (var property in Properties(context.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
-                    Lines(lines, property.Name, Get(property, context), 0);
+            var lines = ContextLines(context);
             bool samePage = page == _shownPage;
             Console.WriteLine("== " + page.GetType().Name + "  " + _app.RootFrame.CurrentSource + (samePage ? "  (what changed)" : ""));
             foreach (var line in samePage ? lines.Where(l => !_shownLines.Contains(l)) : lines) Console.WriteLine("  " + line);
@@ -271,7 +280,31 @@ namespace PhoneHost
                 var buttons = string.Join(" / ", new[] { HasOkButton(prompt) ? "ok" : null, prompt.IsCancelVisible ? "cancel" : null }.Where(b => b != null));
                 Console.WriteLine("prompt: " + (prompt.Message ?? "") + (prompt.Body == null ? "" : "[" + prompt.Body.GetType().Name + "]")
                                   + (buttons.Length > 0 ? "  (" + buttons + ")" : "  (its body's commands)"));
+                foreach (var text in Texts(prompt.Body)) Console.WriteLine("  | " + text);
+                foreach (var line in ContextLines(PromptContext)) Console.WriteLine("  " + line);
             }
+        }
+
+        private static List<string> ContextLines(object context)
+        {
+            var lines = new List<string>();
+            if (context != null)
+                foreach (var property in Properties(context.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
+                    Lines(lines, property.Name, Get(property, context), 0);
+            return lines;
+        }
+
+        /// <summary>The texts that an element and its visible children show.</summary>
+        private static IEnumerable<string> Texts(object element)
+        {
+            var ui = element as UIElement;
+            if (ui != null && ui.Visibility != Visibility.Visible) return new string[0];
+            var text = element as TextBlock;
+            if (text != null) return string.IsNullOrEmpty(text.Text) ? new string[0] : new[] { text.Text };
+            var children = element is Panel ? ((Panel)element).Children.Cast<object>()
+                : element is ContentControl ? new[] { ((ContentControl)element).Content }
+                : element is Border ? new object[] { ((Border)element).Child } : new object[0];
+            return children.SelectMany(Texts);
         }
 
         private static PropertyInfo[] Properties(Type type)
