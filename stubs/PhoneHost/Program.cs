@@ -4,7 +4,8 @@
 // public properties (as "Path = value" lines; while the same page stays shown, the lines that changed) and
 // any open prompt or message box. Input lines (stdin):
 //   CommandName [argument]  executes that ICommand of the DataContext (argument: a path such as Players[1],
-//                           or a literal for string, enum and Guid parameters)
+//                           or a literal for string, enum and Guid parameters), or taps the open prompt's
+//                           button of that label
 //   Path=value              sets a property (a text box, a check box, a list picker)
 //                           (of the open prompt's body where it has a DataContext of its own)
 //   ok | cancel             answers the open message box or prompt
@@ -128,6 +129,12 @@ namespace PhoneHost
 
         private static void ExecuteCommand(string name, string argument)
         {
+            var button = PromptButtons.FirstOrDefault(b => name.Equals(b.Content as string, StringComparison.OrdinalIgnoreCase));
+            if (button != null)
+            {
+                OnUiThread(button.RaiseTap);
+                return;
+            }
             var context = DataContext ?? throw new HostInputException("the page has no DataContext");
             var property = context.GetType().GetProperty(name);
             var command = property == null ? null : property.GetValue(context) as ICommand;
@@ -280,7 +287,8 @@ namespace PhoneHost
                 var buttons = string.Join(" / ", new[] { HasOkButton(prompt) ? "ok" : null, prompt.IsCancelVisible ? "cancel" : null }.Where(b => b != null));
                 Console.WriteLine("prompt: " + (prompt.Message ?? "") + (prompt.Body == null ? "" : "[" + prompt.Body.GetType().Name + "]")
                                   + (buttons.Length > 0 ? "  (" + buttons + ")" : "  (its body's commands)"));
-                foreach (var text in Texts(prompt.Body)) Console.WriteLine("  | " + text);
+                foreach (var text in Elements(prompt.Body).OfType<TextBlock>().Where(t => !string.IsNullOrEmpty(t.Text))) Console.WriteLine("  | " + text.Text);
+                foreach (var button in PromptButtons) Console.WriteLine("  [" + button.Content + "]");
                 foreach (var line in ContextLines(PromptContext)) Console.WriteLine("  " + line);
             }
         }
@@ -294,17 +302,21 @@ namespace PhoneHost
             return lines;
         }
 
-        /// <summary>The texts that an element and its visible children show.</summary>
-        private static IEnumerable<string> Texts(object element)
+        /// <summary>An element and its children, as far as they are visible.</summary>
+        private static IEnumerable<object> Elements(object element)
         {
             var ui = element as UIElement;
-            if (ui != null && ui.Visibility != Visibility.Visible) return new string[0];
-            var text = element as TextBlock;
-            if (text != null) return string.IsNullOrEmpty(text.Text) ? new string[0] : new[] { text.Text };
+            if (ui != null && ui.Visibility != Visibility.Visible) return new object[0];
             var children = element is Panel ? ((Panel)element).Children.Cast<object>()
                 : element is ContentControl ? new[] { ((ContentControl)element).Content }
                 : element is Border ? new object[] { ((Border)element).Child } : new object[0];
-            return children.SelectMany(Texts);
+            return new[] { element }.Concat(children.SelectMany(Elements));
+        }
+
+        /// <summary>The buttons of the open prompt's body, by their label.</summary>
+        private static IEnumerable<Button> PromptButtons
+        {
+            get { return MessagePrompt.Current == null ? new Button[0] : Elements(MessagePrompt.Current.Body).OfType<Button>(); }
         }
 
         private static PropertyInfo[] Properties(Type type)
