@@ -110,6 +110,7 @@ namespace PhoneHost
                 else if (line == "activate") OnUiThread(_service.RaiseActivated);
                 else if (words[0] == "wait" && words.Length == 2) Dispatcher.Wait(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
                 else if (eq > 0) SetPath(line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
+                else if (PromptButton(line) != null) OnUiThread(PromptButton(line).RaiseTap);
                 else ExecuteCommand(words[0], words.Length > 1 ? words[1].Trim() : null);
             }
             catch (HostInputException e)
@@ -129,12 +130,6 @@ namespace PhoneHost
 
         private static void ExecuteCommand(string name, string argument)
         {
-            var button = PromptButtons.FirstOrDefault(b => name.Equals(b.Content as string, StringComparison.OrdinalIgnoreCase));
-            if (button != null)
-            {
-                OnUiThread(button.RaiseTap);
-                return;
-            }
             var context = DataContext ?? throw new HostInputException("the page has no DataContext");
             var property = context.GetType().GetProperty(name);
             var command = property == null ? null : property.GetValue(context) as ICommand;
@@ -313,10 +308,15 @@ namespace PhoneHost
             return new[] { element }.Concat(children.SelectMany(Elements));
         }
 
-        /// <summary>The buttons of the open prompt's body, by their label.</summary>
+        /// <summary>The buttons of the open prompt's body.</summary>
         private static IEnumerable<Button> PromptButtons
         {
             get { return MessagePrompt.Current == null ? new Button[0] : Elements(MessagePrompt.Current.Body).OfType<Button>(); }
+        }
+
+        private static Button PromptButton(string label)
+        {
+            return PromptButtons.FirstOrDefault(b => label.Equals(b.Content as string, StringComparison.OrdinalIgnoreCase));
         }
 
         private static PropertyInfo[] Properties(Type type)
