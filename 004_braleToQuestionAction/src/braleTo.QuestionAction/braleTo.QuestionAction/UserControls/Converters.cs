@@ -2,25 +2,8 @@ namespace braleTo.QuestionAction.UserControls
 {
     using System;
     using System.Globalization;
-    using System.Windows;
     using System.Windows.Data;
     using braleTo.QuestionAction.Resources;
-
-    /// <summary>
-    /// True is Visible, anything else Collapsed.
-    /// </summary>
-    public class BooleanToVisibilityConverter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Equals(value, true) ? Visibility.Visible : Visibility.Collapsed;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
-    }
 
     /// <summary>
     /// A game type to its description (AppResources GameType_{type}_Description).
