@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -72,6 +73,24 @@ namespace QuestionAction.Tests
             Assert.Same(current, AdController.Instance.AdSettings);
             Assert.Equal(1, current.Plus1Probability);
             Assert.Null(_storage.GetData<AdSettings>(AdSettingsKey, false, false));
+        }
+
+        [Theory]
+        [InlineData("ru-RU", "/adsettings.ru.xml?")]
+        [InlineData("en-US", "/adsettings.xml?")]
+        public void SettingsForTheCurrentCultureComeFromItsUri(string culture, string path)
+        {
+            var old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                Download("200 OK", "<AdSettings Version=\"1\" />", url => AdController.Instance.DownloadAdSettingsForCurrentCultureAsync(url + "/adsettings{0}.xml"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = old;
+            }
+            Assert.StartsWith("GET " + path, _requestLine);
         }
 
         [Fact]
@@ -226,14 +245,15 @@ namespace QuestionAction.Tests
         }
 
         /// <summary>AdController's download from a listener of the test's own, waited for until its completion has run.</summary>
-        static void Download(string status, string answer)
+        static void Download(string status, string answer, Action<string> download = null)
         {
             var context = new CompletionContext();
             var old = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
             try
             {
-                AdController.Instance.DownloadAdSettingsAsync("http://127.0.0.1:" + Serve(status, answer) + "/adsettings.xml");
+                var url = "http://127.0.0.1:" + Serve(status, answer);
+                (download ?? (u => AdController.Instance.DownloadAdSettingsAsync(u + "/adsettings.xml")))(url);
             }
             finally
             {
@@ -250,6 +270,8 @@ namespace QuestionAction.Tests
             public override void OperationCompleted() { Completed.Set(); }
         }
 
+        static string _requestLine;
+
         /// <summary>A one-request HTTP listener on 127.0.0.1 (also usable as a proxy); returns its port.</summary>
         static int Serve(string status, string answer)
         {
@@ -261,6 +283,7 @@ namespace QuestionAction.Tests
                 {
                     var stream = client.GetStream();
                     var reader = new StreamReader(stream);
+                    _requestLine = reader.ReadLine();
                     while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                     var body = Encoding.UTF8.GetBytes(answer);
                     var head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: text/xml\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
