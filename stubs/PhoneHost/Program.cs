@@ -263,6 +263,8 @@ namespace PhoneHost
             bool samePage = page == _shownPage;
             Console.WriteLine("== " + page.GetType().Name + "  " + _app.RootFrame.CurrentSource + (samePage ? "  (what changed)" : ""));
             foreach (var line in samePage ? lines.Where(l => !_shownLines.Contains(l)) : lines) Console.WriteLine("  " + line);
+            if (context == null && !samePage) // a page of text only, such as how to play
+                foreach (var text in Elements(((ContentControl)page).Content).OfType<TextBlock>()) Console.WriteLine("  | " + text.Text);
             var paths = new HashSet<string>(lines.Select(l => l.Substring(0, l.IndexOf(" = "))));
             if (samePage) foreach (var gone in _shownLines.Where(l => !paths.Contains(l.Substring(0, l.IndexOf(" = "))))) Console.WriteLine("  (gone) " + gone);
             if (context != null && !samePage)
