@@ -44,11 +44,7 @@ namespace QuestionAction.Tests
         public GameTests()
         {
             new Application { RootVisual = Frame };
-            ClearStorage();
-            // what the launch does
-            Get<ITaskRepository>().UploadDefaultTasks(TaskAddAction.UploadIfNotExists);
-            Get<IGameSettingRepository>().SetDefaultSettings();
-            Get<IAppSettingRepository>().SetDefaultSettings();
+            TestStorage.ClearAndStoreDefaults();
 
             _game = Get<IGameController>();
             _props = Get<IGamePropertiesController>();
@@ -61,15 +57,10 @@ namespace QuestionAction.Tests
             _game.GameResult = null;
             Dispatcher.Run();
             Pages.Clear();
-            ClearStorage();
+            TestStorage.Clear();
         }
 
         static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
-
-        static void ClearStorage()
-        {
-            TestStorage.Clear(Get<IIsolatedStorageAccessor>());
-        }
 
         static Player P(string name, Gender gender) =>
             new Player { Id = Guid.NewGuid(), Name = name, Gender = gender, SeenTaskIds = new List<Guid>() };

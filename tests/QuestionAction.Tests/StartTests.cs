@@ -31,7 +31,7 @@ namespace QuestionAction.Tests
             var manifest = XDocument.Load(FindUp("004_braleToQuestionAction/src/braleTo.QuestionAction.WP8/braleTo.QuestionAction/Properties/WMAppManifest.xml"));
             var startPage = (string)manifest.Descendants("DefaultTask").Single().Attribute("NavigationPage");
             _app = new App();
-            ClearStorage();
+            TestStorage.Clear();
             _app.ApplicationLifetimeObjects.OfType<PhoneApplicationService>().Single().RaiseLaunching();
             _app.RootFrame.Navigate(new Uri("/" + startPage, UriKind.Relative));
             Dispatcher.Run();
@@ -42,7 +42,7 @@ namespace QuestionAction.Tests
             while (MessagePrompt.Current != null) MessagePrompt.Current.Hide();
             Get<IGameController>().ClearExistingGame();
             Dispatcher.Run();
-            ClearStorage();
+            TestStorage.Clear();
         }
 
         static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
@@ -52,11 +52,6 @@ namespace QuestionAction.Tests
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
                 if (File.Exists(Path.Combine(dir.FullName, path))) return Path.Combine(dir.FullName, path);
             throw new FileNotFoundException(path);
-        }
-
-        static void ClearStorage()
-        {
-            TestStorage.Clear(Get<IIsolatedStorageAccessor>());
         }
 
         T Show<T>() where T : PhoneApplicationPage

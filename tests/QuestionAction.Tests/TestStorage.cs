@@ -1,5 +1,7 @@
 using System.Linq;
+using braleTo.QuestionAction.Contracts.Entities.Tasks;
 using braleTo.QuestionAction.Core.Repositories;
+using CommonServiceLocator;
 
 namespace QuestionAction.Tests
 {
@@ -17,5 +19,22 @@ namespace QuestionAction.Tests
         {
             foreach (var key in Keys) storage.Remove(key);
         }
+
+        /// <summary>Clears the storage of the locators' repositories.</summary>
+        public static void Clear()
+        {
+            Clear(Get<IIsolatedStorageAccessor>());
+        }
+
+        /// <summary>Clears the storage, then stores what the launch does: the default albums and settings.</summary>
+        public static void ClearAndStoreDefaults()
+        {
+            Clear();
+            Get<ITaskRepository>().UploadDefaultTasks(TaskAddAction.UploadIfNotExists);
+            Get<IGameSettingRepository>().SetDefaultSettings();
+            Get<IAppSettingRepository>().SetDefaultSettings();
+        }
+
+        static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
     }
 }

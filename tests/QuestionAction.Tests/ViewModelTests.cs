@@ -46,10 +46,7 @@ namespace QuestionAction.Tests
         {
             new Application { RootVisual = Frame };
             Dispatcher.Run(); // the test's thread is the UI thread
-            ClearStorage();
-            Get<ITaskRepository>().UploadDefaultTasks(TaskAddAction.UploadIfNotExists);
-            Get<IGameSettingRepository>().SetDefaultSettings();
-            Get<IAppSettingRepository>().SetDefaultSettings();
+            TestStorage.ClearAndStoreDefaults();
         }
 
         public void Dispose()
@@ -60,15 +57,10 @@ namespace QuestionAction.Tests
             MessageBox.Answer = null;
             Dispatcher.Run();
             Pages.Clear();
-            ClearStorage();
+            TestStorage.Clear();
         }
 
         static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
-
-        static void ClearStorage()
-        {
-            TestStorage.Clear(Get<IIsolatedStorageAccessor>());
-        }
 
         static string Shown()
         {
