@@ -2,23 +2,6 @@ using braleTo.QuestionAction.Contracts.Entities.Settings;
 
 namespace braleTo.QuestionAction.Core.Repositories
 {
-    public interface IGameSettingRepository
-    {
-        #region Public Methods and Operators 
-
-        void SaveSettings(GameSettings gameSettings);
-
-        GameSettings LoadSettings();
-
-        void SaveLastPlayedGameSettings(LastPlayedGameSettings lastPlayedGameSettings);
-
-        LastPlayedGameSettings GetLastPlayedGameSettings();
-
-        void SetDefaultSettings();
-
-        #endregion Public Methods and Operators 
-    }
-
     public class GameGameSettingRepository : RepositoryBase, IGameSettingRepository
     {
         #region Constructors (1) 

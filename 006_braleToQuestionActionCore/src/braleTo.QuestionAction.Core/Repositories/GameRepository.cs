@@ -3,29 +3,6 @@ using braleTo.QuestionAction.Contracts.Entities.Players;
 
 namespace braleTo.QuestionAction.Core.Repositories
 {
-    public interface IGameRepository
-    {
-        #region Public Methods and Operators 
-
-        bool GameExists();
-
-        void FinishGame();
-
-        Game LoadGame();
-
-        void SaveGame(Game game);
-
-        void SaveLastPlayedPlayers(LastPlayedPlayersInfo players);
-
-        LastPlayedPlayersInfo GetLastPlayedPlayers();
-
-        void SaveGameResult(GameResult gameResult);
-
-        GameResult GetGameResult();
-
-        #endregion Public Methods and Operators 
-    }
-
     public class GameRepository : RepositoryBase, IGameRepository
     {
         #region Constructors (1) 

@@ -1,12 +1,5 @@
 namespace braleTo.QuestionAction.Core.Repositories
 {
-    public interface IRateRepository
-    {
-        void MarkAsRated();
-
-        bool HasRated();
-    }
-
     public class RateRepository:RepositoryBase,IRateRepository
     {
         public RateRepository(IIsolatedStorageAccessor storageAccessor)

@@ -6,33 +6,6 @@ using braleTo.QuestionAction.Core.TaskPackages;
 
 namespace braleTo.QuestionAction.Core.Repositories
 {
-    public interface ITaskRepository
-    {
-        #region Public Methods and Operators 
-
-        void AddTask(Task task);
-
-        void UpdateTask(Task task);
-
-        void RemoveTask(Guid taskId);
-
-        void ToggleTaskVisibility(Guid taskId,bool isVisible);
-
-        IList<Task> GetAllTasks(bool hasRated, List<string> taskPackageCodes);
-
-        void UploadDefaultTasks(TaskAddAction taskAddAction);
-
-        void RestoreTasksVisibility();
-
-        TaskPackage GetTaskPackage(string taskPackageCode);
-
-        void SaveTaskPackage(TaskPackage taskPackage);
-
-        List<TaskPackage> GetTaskPackages(bool hasRated);
-
-        #endregion Public Methods and Operators 
-    }
-
     public class TaskRepository : RepositoryBase, ITaskRepository
     {
         public static string TasksKey = "TasksKey";
