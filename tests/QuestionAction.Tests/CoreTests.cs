@@ -36,6 +36,8 @@ namespace QuestionAction.Tests
         public void LaunchUpload_ShipsDefaultPackages_AndLaterUploadsKeepUserChanges()
         {
             _tasks.UploadDefaultTasks(TaskAddAction.UploadIfNotExists);
+            var serializer = new CommonSerializer(); // the upload action is a data contract too
+            Assert.Equal(TaskAddAction.AddToExisting, serializer.Deserialize<TaskAddAction>(serializer.Serialize(TaskAddAction.AddToExisting)));
 
             var packages = _tasks.GetTaskPackages(false);
             Assert.Equal(new[] { "Light", "Medium", "Hardcore", "ForTwo", "HandMade" }, packages.Select(p => p.Code));
@@ -47,6 +49,7 @@ namespace QuestionAction.Tests
             Assert.All(all.Where(t => t.TaskObject != null), t => Assert.Contains("%s", t.Description));
             Assert.Contains(all, t => t.TaskObject == TaskObject.OppositeGender);
             Assert.Contains(all, t => t.TaskObject == TaskObject.SameGender);
+            Assert.Contains(all, t => t.TaskObject == TaskObject.Dynamic);
             Assert.Contains(all, t => t.OnlyFor == Gender.Male && t.TaskType == TaskType.Question);
             Assert.Contains(all, t => t.MinimalPlayersNeeded == 3);
             Assert.Contains(all, t => t.Severity == 3);

@@ -206,6 +206,22 @@ namespace QuestionAction.Tests
         }
 
         [Fact]
+        public void PickedTask_DynamicOrNotDynamicObject_OfferedToEveryone()
+        {
+            var dance = Own(TaskType.Action, "Dance with %s.", TaskObject.Dynamic);
+            var song = Own(TaskType.Question, "Which song do you sing in the shower?", TaskObject.NotDynamic);
+            Start(GameType.Infinite, "HandMade", Men2Woman1());
+
+            var player = _props.GetCurrentPlayer();
+            _game.PickQuestionOrAction(TaskType.Action);
+            Assert.Equal(dance.Id, _props.GetCurrentTask().Id);
+            AssertObjectNamed(_game.CurrentGame, player, dance);
+            _game.CompleteCurrentTask();
+            _game.PickQuestionOrAction(TaskType.Question);
+            Assert.Equal(song.Id, _props.GetCurrentTask().Id);
+        }
+
+        [Fact]
         public void StartNewGame_NotEnoughTasks_ForNoAlbumOrForAGenderWithoutTasks()
         {
             Assert.Throws<NotEnoughTasksToPlayException>(() => Start(GameType.Survival, "", Men2Woman1()));

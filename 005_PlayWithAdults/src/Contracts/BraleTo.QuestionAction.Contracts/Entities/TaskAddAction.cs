@@ -5,8 +5,11 @@ namespace braleTo.QuestionAction.Contracts.Entities.Tasks
 	[DataContract]
 	public enum TaskAddAction
 	{
+		[EnumMember]
 		ReUpload,
+		[EnumMember]
 		UploadIfNotExists,
+		[EnumMember]
 		AddToExisting
 	}
 }

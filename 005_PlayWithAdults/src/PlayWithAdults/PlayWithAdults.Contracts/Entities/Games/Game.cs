@@ -102,7 +102,7 @@ namespace braleTo.QuestionAction.Contracts.Entities.Games
                         && task.IsVisible
                         && (!task.OnlyFor.HasValue || (task.OnlyFor.Value == CurrentPlayer.Gender))
                         && (!task.MinimalPlayersNeeded.HasValue || task.MinimalPlayersNeeded.Value <= Players.Count)
-                        && ((!task.TaskObject.HasValue
+                        && ((!task.TaskObject.HasValue || task.TaskObject.Value == TaskObject.Dynamic || task.TaskObject.Value == TaskObject.NotDynamic
                         || (task.TaskObject.HasValue && task.TaskObject.Value == TaskObject.OppositeGender && hasOppositeGenderPlayers))
                         || (task.TaskObject.Value == TaskObject.SameGender && hasSameGenderPlayers)))
                         .ToList();
