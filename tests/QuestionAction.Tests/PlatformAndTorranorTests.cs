@@ -44,6 +44,8 @@ namespace QuestionAction.Tests
             private readonly IWebProxy _oldProxy = WebRequest.DefaultWebProxy;
             public readonly List<string> Requests = new List<string>();
             public string AdError = "OK";
+            public string HandShake = "<handShake status=\"OK\">\n  <cid>C-17</cid>\n  <cuid>U-42</cuid>\n</handShake>";
+            public int SlowHandShakes, SlowAdRequests; // so many of each get no answer
 
             public AdServer()
             {
@@ -58,23 +60,41 @@ namespace QuestionAction.Tests
                 {
                     TcpClient client;
                     try { client = await _listener.AcceptTcpClientAsync(); } catch { return; }
-                    using (client)
-                    using (var stream = client.GetStream())
+                    _ = Task.Run(() => Answer(client));
+                }
+            }
+
+            private void Answer(TcpClient client)
+            {
+                using (client)
+                using (var stream = client.GetStream())
+                {
+                    var reader = new StreamReader(stream, Encoding.ASCII);
+                    var requestLine = reader.ReadLine();
+                    string line;
+                    while (!string.IsNullOrEmpty(line = reader.ReadLine())) { }
+                    var handShake = requestLine.Contains("/actions/createClient");
+                    bool slow;
+                    lock (Requests)
                     {
-                        var reader = new StreamReader(stream, Encoding.ASCII);
-                        var requestLine = reader.ReadLine();
-                        string line;
-                        while (!string.IsNullOrEmpty(line = reader.ReadLine())) { }
-                        lock (Requests) Requests.Add(requestLine);
-                        var body = requestLine.Contains("/actions/createClient")
-                            ? "<handShake status=\"OK\">\n  <cid>C-17</cid>\n  <cuid>U-42</cuid>\n</handShake>"
-                            : "<a href=\"http://ads.example/landing\">ad</a><script>function GetIaError() { return '" + AdError +
-                              "'; } function GetIaAdWidth() { return '300'; } function GetIaAdHeight() { return '50'; }</script>";
-                        var bytes = Encoding.UTF8.GetBytes(body);
-                        var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nConnection: close\r\nContent-Length: " + bytes.Length + "\r\n\r\n");
-                        stream.Write(head, 0, head.Length);
-                        stream.Write(bytes, 0, bytes.Length);
+                        Requests.Add(requestLine);
+                        slow = handShake ? SlowHandShakes-- > 0 : SlowAdRequests-- > 0;
                     }
+                    if (slow)
+                    {
+                        // no answer: held until the SDK gives up and closes the connection
+                        stream.ReadTimeout = 30000;
+                        try { while (stream.Read(new byte[256], 0, 256) > 0) { } } catch (IOException) { }
+                        return;
+                    }
+                    var body = handShake
+                        ? HandShake
+                        : "<a href=\"http://ads.example/landing\">ad</a><script>function GetIaError() { return '" + AdError +
+                          "'; } function GetIaAdWidth() { return '300'; } function GetIaAdHeight() { return '50'; }</script>";
+                    var bytes = Encoding.UTF8.GetBytes(body);
+                    var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nConnection: close\r\nContent-Length: " + bytes.Length + "\r\n\r\n");
+                    stream.Write(head, 0, head.Length);
+                    stream.Write(bytes, 0, bytes.Length);
                 }
             }
 
@@ -85,43 +105,25 @@ namespace QuestionAction.Tests
             }
         }
 
-        [Theory]
-        [InlineData("OK", "received")]
-        [InlineData("House Ad", "default")]
-        [InlineData("Unexpected", "failed")]
-        public void TorranorBannerRequestsAnAdAndReadsTheAnswer(string adError, string expected)
+        /// <summary>A banner of the SDK on a page of a new phone, its requests going to the given server; what it reports is listed.</summary>
+        private static void WithBanner(AdServer server, Action<TorranorAd, List<string>> test)
         {
             ClearSdkStorage();
             var frame = NewPhone();
             var grid = new Grid();
             frame.Content = new PhoneApplicationPage { Content = grid };
-            string outcome = null;
+            var outcomes = new List<string>();
             try
             {
-                using (var server = new AdServer { AdError = adError })
+                using (server)
                 {
                     var ad = new TorranorAd("QA_App", TorranorAd.IaAdType.IaAdType_Banner, 60,
                         new Dictionary<TorranorAd.IaOptionalParams, string> { { TorranorAd.IaOptionalParams.Key_OptionalAdWidth, "480" } });
-                    ad.AdReceived += s => outcome = "received";
-                    ad.DefaultAdReceived += s => outcome = "default";
-                    ad.AdFailed += s => outcome = "failed";
+                    ad.AdReceived += s => outcomes.Add("received");
+                    ad.DefaultAdReceived += s => outcomes.Add("default");
+                    ad.AdFailed += s => outcomes.Add("failed");
                     grid.Children.Add(ad);
-
-                    Assert.True(Dispatcher.RunUntil(() => outcome != null, TimeSpan.FromSeconds(15)));
-
-                    Assert.Equal(expected, outcome);
-                    // the handshake was parsed: the ad request carries the client ids it gave
-                    var adRequest = server.Requests.Last();
-                    Assert.Contains("/simpleM2M/clientRequestWVBannerOnly?aid=QA_App", adRequest);
-                    Assert.Contains("&cid=C-17&cuid=U-42", adRequest);
-                    Assert.Contains("&ow=480", adRequest);
-                    if (expected == "received")
-                    {
-                        // the ad's own size was read from its script
-                        var browser = (WebBrowser)((Grid)ad.Content).Children.Single();
-                        Assert.Equal(300, browser.Width);
-                        Assert.Equal(Visibility.Visible, browser.Visibility);
-                    }
+                    test(ad, outcomes);
                 }
             }
             finally
@@ -129,6 +131,94 @@ namespace QuestionAction.Tests
                 Dispatcher.Wait(TimeSpan.FromMilliseconds(200)); // the SDK writes its ids on threads of its own
                 ClearSdkStorage();
             }
+        }
+
+        [Theory]
+        [InlineData("OK", "received")]
+        [InlineData("House Ad", "default")]
+        [InlineData("Unexpected", "failed")]
+        public void TorranorBannerRequestsAnAdAndReadsTheAnswer(string adError, string expected)
+        {
+            var server = new AdServer { AdError = adError };
+            WithBanner(server, (ad, outcomes) =>
+            {
+                Assert.True(Dispatcher.RunUntil(() => outcomes.Count > 0, TimeSpan.FromSeconds(15)));
+
+                Assert.Equal(expected, outcomes.Single());
+                // the handshake was parsed: the ad request carries the client ids it gave
+                var adRequest = server.Requests.Last();
+                Assert.Contains("/simpleM2M/clientRequestWVBannerOnly?aid=QA_App", adRequest);
+                Assert.Contains("&cid=C-17&cuid=U-42", adRequest);
+                Assert.Contains("&ow=480", adRequest);
+                if (expected == "received")
+                {
+                    // the ad's own size was read from its script
+                    var browser = (WebBrowser)((Grid)ad.Content).Children.Single();
+                    Assert.Equal(300, browser.Width);
+                    Assert.Equal(Visibility.Visible, browser.Visibility);
+                }
+            });
+        }
+
+        [Theory]
+        [InlineData("Service Unavailable")]
+        [InlineData("<handShake><cid>C-17</cid></handShake>")]
+        public void TorranorHandshakeWithoutAStatus_TriedAgain_ThenTheAdIsAskedForWithoutIds(string handShake)
+        {
+            var server = new AdServer { HandShake = handShake };
+            WithBanner(server, (ad, outcomes) =>
+            {
+                Assert.True(Dispatcher.RunUntil(() => outcomes.Count > 0, TimeSpan.FromSeconds(15)));
+
+                Assert.Equal(new[] { "received" }, outcomes);
+                Assert.Equal(3, server.Requests.Count);
+                Assert.Contains("/actions/createClient", server.Requests[1]);
+                Assert.DoesNotContain("&cid=", server.Requests[2]);
+            });
+        }
+
+        [Fact]
+        public void TorranorSlowServer_HandshakeSentAgainOnItsTimeout_AdRequestTimeoutReportedOnce()
+        {
+            var server = new AdServer { SlowHandShakes = 1, SlowAdRequests = 1 };
+            WithBanner(server, (ad, outcomes) =>
+            {
+                // each request gives up after 8 s: the handshake is sent again, the ad request's timeout is a failure
+                Assert.True(Dispatcher.RunUntil(() => outcomes.Count > 0, TimeSpan.FromSeconds(30)));
+                Assert.Equal(3, server.Requests.Count);
+                Dispatcher.Wait(TimeSpan.FromSeconds(1));
+
+                Assert.Equal(new[] { "failed" }, outcomes);
+                Assert.Contains("/actions/createClient", server.Requests[1]);
+                Assert.Contains("&cid=C-17&cuid=U-42", server.Requests[2]);
+            });
+        }
+
+        [Fact]
+        public void TorranorBannerOffItsPage_NotRestartedByTheAppsActivation_TakenUpAgainOnItsReturn()
+        {
+            WithBanner(new AdServer(), (ad, outcomes) =>
+            {
+                Assert.True(Dispatcher.RunUntil(() => outcomes.Count > 0, TimeSpan.FromSeconds(15)));
+                // the SDK's control is the app's one Activated handler; its reload timer runs once the ad is shown
+                var activated = (Delegate)typeof(PhoneApplicationService).GetField("Activated", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PhoneApplicationService.Current);
+                var control = activated.GetInvocationList().Single().Target;
+                var timer = (DispatcherTimer)control.GetType().GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+                Assert.True(timer.IsEnabled);
+
+                var frame = (PhoneApplicationFrame)Application.Current.RootVisual;
+                var page = frame.Content;
+                frame.Content = new PhoneApplicationPage();
+                Dispatcher.Run();
+                PhoneApplicationService.Current.RaiseActivated();
+                Assert.False(timer.IsEnabled);
+
+                frame.Content = page;
+                Dispatcher.Run();
+                Assert.True(timer.IsEnabled);
+                PhoneApplicationService.Current.RaiseDeactivated();
+                Assert.False(timer.IsEnabled);
+            });
         }
 
         [Fact]

@@ -404,6 +404,22 @@ namespace Torranor.Ad
         {
             if (timer != null)
                 timer.Stop();
+
+            // off the page, nothing app-wide holds the control; taken up again if it comes back
+            PhoneApplicationService.Current.Deactivated -= App_Deactivated;
+            PhoneApplicationService.Current.Activated -= App_Activated;
+            ((PhoneApplicationFrame)Application.Current.RootVisual).OrientationChanged -= currentPage_OrientationChanged;
+            System.Windows.Input.Touch.FrameReported -= Touch_FrameReported;
+            iaRoot.Loaded += iaRoot_Loaded;
+        }
+
+        void iaRoot_Loaded(object sender, RoutedEventArgs e)
+        {
+            iaRoot.Loaded -= iaRoot_Loaded;
+            PhoneApplicationService.Current.Deactivated += App_Deactivated;
+            PhoneApplicationService.Current.Activated += App_Activated;
+            ((PhoneApplicationFrame)Application.Current.RootVisual).OrientationChanged += currentPage_OrientationChanged;
+            System.Windows.Input.Touch.FrameReported += Touch_FrameReported;
         }
 
         private void SetBaseRequest(string distIdStr, string optionalParamsStr)
@@ -596,6 +612,9 @@ namespace Torranor.Ad
 
         private void webClient_StringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            if (e.Cancelled)
+                return; // cancelled by the timeout tick, which has handled it
+
             timeout.Stop();
 
             if (!e.Cancelled && e.Error == null)
@@ -813,7 +832,7 @@ namespace Torranor.Ad
                 timeout = new DispatcherTimer();
 
                 timeout.Interval = TimeSpan.FromMilliseconds(webTimeout);
-                timeout.Tick += new EventHandler(webTimout_tick);
+                timeout.Tick += new EventHandler(webTimeout_CPD_tick);
                 timeout.Start();
 
                 webClient.UploadStringAsync(new Uri(url), "POST", postData);
@@ -828,6 +847,9 @@ namespace Torranor.Ad
 
         void webClient_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
+            if (e.Cancelled)
+                return; // cancelled by the timeout tick, which has handled it
+
             timeout.Stop();
 
             if (!e.Cancelled && e.Error == null)
@@ -871,11 +893,18 @@ namespace Torranor.Ad
         {
             using (XmlReader reader = XmlReader.Create(new StringReader(xmlResponse)))
             {
-                reader.ReadToFollowing("handShake");
+                try
+                {
+                    reader.ReadToFollowing("handShake");
+                }
+                catch (XmlException)
+                {
+                    return false;
+                }
 
                 String status = reader.GetAttribute("status");
 
-                if (status.Equals("OK"))
+                if ("OK".Equals(status))
                 {
                     try
                     {
