@@ -157,6 +157,16 @@ namespace QuestionAction.Tests
         }
 
         [Fact]
+        public void Plus1RequestThatCannotBeMade_ReportedToItsCaller()
+        {
+            Exception error = null;
+
+            Plus1Control.GetStringFromUrl(new Uri("file:///plus1/ad.xml"), null, (result, exception) => error = exception);
+
+            Assert.IsType<InvalidCastException>(error);
+        }
+
+        [Fact]
         public void BannerFallsOverToTheNextProviderWhenOneHasNoAd()
         {
             // Plus1 answers that it has no ad, the Millennial Media SDK has none without a network: the Support button shows

@@ -67,8 +67,12 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                          },
                                          request);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                if (callback != null)
+                {
+                    callback(null, exception);
+                }
             }
         }
     }
