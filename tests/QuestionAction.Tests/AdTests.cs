@@ -77,6 +77,7 @@ namespace QuestionAction.Tests
 
         [Theory]
         [InlineData("ru-RU", "/adsettings.ru.xml?")]
+        [InlineData("uk-UA", "/adsettings.ru.xml?")]
         [InlineData("en-US", "/adsettings.xml?")]
         public void SettingsForTheCurrentCultureComeFromItsUri(string culture, string path)
         {

@@ -20,7 +20,8 @@ namespace braleTo.Common.Culture
         {
             var res = false;
 
-            var currentCulture = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
+            var currentCulture = Thread.CurrentThread.CurrentCulture.Name;
+            currentCulture = currentCulture.Substring(currentCulture.LastIndexOf('-') + 1); // the country code: "UA" of "uk-UA"
 
             if (!string.IsNullOrEmpty(currentCulture) &&
                 SngCultures.Contains(currentCulture.ToUpperInvariant()))
