@@ -328,7 +328,8 @@ namespace QuestionAction.Tests
             var market = Get<IMarketplaceController>();
             try
             {
-                market.UnlockAlbum("ForTwo");
+                Deployment.Current.Dispatcher.BeginInvoke(() => market.UnlockAlbum("ForTwo")); // the store answers on the UI thread
+                Dispatcher.Run();
                 _game.UnlockTaskPackages();
                 Assert.True(_tasks.GetTaskPackage("ForTwo").IsLocked);
                 Assert.Throws<NotEnoughTasksToPlayException>(() => Start(GameType.Infinite, "ForTwo", Men2Woman1()));
@@ -341,7 +342,8 @@ namespace QuestionAction.Tests
                 var album = _tasks.GetTaskPackage("ForTwo");
                 album.IsLocked = true;
                 _tasks.SaveTaskPackage(album);
-                market.UnlockAlbum("ForTwo"); // Buy
+                Deployment.Current.Dispatcher.BeginInvoke(() => market.UnlockAlbum("ForTwo")); // Buy
+                Dispatcher.Run();
                 Assert.False(_tasks.GetTaskPackage("ForTwo").IsLocked);
             }
             finally

@@ -18,6 +18,7 @@ using braleTo.QuestionAction.ViewModels;
 using Coding4Fun.Toolkit.Controls;
 using CommonServiceLocator;
 using Microsoft.Phone.Controls;
+using Windows.ApplicationModel.Store;
 using Xunit;
 using Task = braleTo.QuestionAction.Contracts.Entities.Tasks.Task;
 
@@ -249,6 +250,34 @@ namespace QuestionAction.Tests
             Assert.Equal("/Views/MainMenuPage.xaml", Shown());
             Assert.Null(MessagePrompt.Current);
             Assert.True(Get<IGamePropertiesController>().HasPendingGame());
+        }
+
+        [Fact]
+        public void Game_RemoveAd_AdHiddenOnceTheStoreHasAnswered_OnlyWithItsLicence()
+        {
+            StartGame(GameType.Infinite, "Light", "Bob", "Ann");
+            var game = Locator.Game;
+            var shown = new List<bool>();
+            PropertyChangedEventHandler changed = (s, e) => { if (e.PropertyName == "ShowAd") shown.Add(game.ShowAd); };
+            ((INotifyPropertyChanged)game).PropertyChanged += changed;
+            try
+            {
+                // tapped on the UI thread, where the store's answer comes back
+                Deployment.Current.Dispatcher.BeginInvoke(() => game.RemoveAdCommand.Execute(null)); // unpaid
+                Dispatcher.Run();
+                CurrentApp.SetProduct("RemoveAd", ProductType.Durable, true);
+                Deployment.Current.Dispatcher.BeginInvoke(() => game.RemoveAdCommand.Execute(null));
+                Dispatcher.Run();
+
+                Assert.Equal(new[] { true, false }, shown);
+                Assert.False(game.RemoveAdVisible);
+            }
+            finally
+            {
+                ((INotifyPropertyChanged)game).PropertyChanged -= changed;
+                CurrentApp.SetProduct("RemoveAd", ProductType.Durable, false);
+                Get<IMarketplaceController>().UnlockAd();
+            }
         }
 
         [Fact]

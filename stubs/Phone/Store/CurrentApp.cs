@@ -1,6 +1,6 @@
 // Stand-in for Windows.ApplicationModel.Store (the phone store's in-app billing): a store where nothing is paid.
-// The listing and the licences are empty, a purchase request buys nothing; only a test's own call
-// (SetProduct) may list a product and set its licence.
+// The listing and the licences are empty, a purchase request buys nothing and answers later, on the UI
+// thread; only a test's own call (SetProduct) may list a product and set its licence.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -68,7 +68,10 @@ namespace Windows.ApplicationModel.Store
         public static Task<string> RequestProductPurchaseAsync(string productId, bool includeReceipt)
         {
             Console.WriteLine("store: purchase of '{0}' requested; nothing is bought", productId);
-            return Task.FromResult(string.Empty);
+            // the store's purchase screen answers later, on the UI thread
+            var answer = new TaskCompletionSource<string>();
+            System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() => answer.SetResult(string.Empty));
+            return answer.Task;
         }
 
         // Not part of the store: a test's own call lists a product and sets whether its licence is active.

@@ -5,7 +5,7 @@ namespace braleTo.QuestionAction.Controllers
         void RateApp();
         bool ShouldShowAd();
         void UnlockAlbum(string taskPackageCode);
-        void RemoveAd();
+        System.Threading.Tasks.Task RemoveAd();
         void UnlockAd();
     }
 }

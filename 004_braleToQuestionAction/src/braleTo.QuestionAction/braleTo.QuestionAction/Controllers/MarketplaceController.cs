@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using braleTo.QuestionAction.Core.Repositories;
 using Microsoft.Phone.Tasks;
 using Windows.ApplicationModel.Store;
@@ -47,7 +48,7 @@ namespace braleTo.QuestionAction.Controllers
             }
         }
 
-        public async void RemoveAd()
+        public async Task RemoveAd()
         {
             try
             {

@@ -230,9 +230,9 @@ namespace braleTo.QuestionAction.ViewModels
 			RefreshGame();
 		}
 
-		private void OnRemoveAdCommand()
+		private async void OnRemoveAdCommand()
 		{
-			_marketplaceController.RemoveAd();
+			await _marketplaceController.RemoveAd();
 			RaisePropertyChanged(() => ShowAd);
 			RaisePropertyChanged(() => RemoveAdVisible);
 		}
