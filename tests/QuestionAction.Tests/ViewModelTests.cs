@@ -394,7 +394,8 @@ namespace QuestionAction.Tests
             Assert.Equal(4, albums.SelectedAlbumIndex);
 
             albums.SelectedAlbum = albums.Albums.Single(x => x.Code == "ForTwo");
-            albums.UnlockAlbumCommand.Execute(null);
+            Deployment.Current.Dispatcher.BeginInvoke(() => albums.UnlockAlbumCommand.Execute(null)); // the store answers on the UI thread
+            Dispatcher.Run();
             albums.SelectedAlbum = albums.Albums.Single(x => x.Code == "Hardcore");
             albums.RateGameCommand.Execute(null);
             Assert.Equal("Light,Medium,Hardcore,ForTwo:locked,HandMade", locks());
