@@ -28,7 +28,7 @@ namespace QuestionAction.Tests
         public StartTests()
         {
             // as stubs/PhoneHost does it: the manifest's start page, App, Launching, then the navigation
-            var manifest = XDocument.Load(FindUp("004_braleToQuestionAction/src/braleTo.QuestionAction.WP8/braleTo.QuestionAction/Properties/WMAppManifest.xml"));
+            var manifest = XDocument.Load(FindUp("src/braleTo.QuestionAction/Properties/WMAppManifest.xml"));
             var startPage = (string)manifest.Descendants("DefaultTask").Single().Attribute("NavigationPage");
             _app = new App();
             TestStorage.Clear();
