@@ -215,7 +215,7 @@ namespace braleTo.Common.Ads.Core
                     };
                 currentAdProvider.AdShown += adShownDelegate;
 
-                EventHandler noAdToShowDelegate = (param0, param11) =>
+                EventHandler noAdToShowDelegate = (sender, args) =>
                     {
                         try
                         {
@@ -232,7 +232,7 @@ namespace braleTo.Common.Ads.Core
                 currentAdProvider.NoAdToShow += noAdToShowDelegate;
 
                 EventHandler unloadedDelegate = null;
-                unloadedDelegate = (param0, param1) =>
+                unloadedDelegate = (sender, args) =>
                     {
                         try
                         {
@@ -281,7 +281,7 @@ namespace braleTo.Common.Ads.Core
                     return;
                 }
 
-                EventHandler<AdShownEventArgs> adShownDelegate = (param0, param1) =>
+                EventHandler<AdShownEventArgs> adShownDelegate = (sender, args) =>
                     {
                         try
                         {
@@ -300,7 +300,7 @@ namespace braleTo.Common.Ads.Core
                     };
                 currentAdProvider.AdShown += adShownDelegate;
 
-                EventHandler noAdToShowDelegate = (param0, param11) =>
+                EventHandler noAdToShowDelegate = (sender, args) =>
                     {
                         try
                         {
@@ -319,7 +319,7 @@ namespace braleTo.Common.Ads.Core
                 }
 
                 EventHandler unloadedDelegate = null;
-                unloadedDelegate = (param0, param1) =>
+                unloadedDelegate = (sender, args) =>
                     {
                         try
                         {

@@ -30,7 +30,7 @@ namespace braleTo.Common.Ads.AdProviders.AdDuplexCore
             adControl.AdLoadingError += adLoadingErrorDelegate;
 
             RoutedEventHandler unloadedDelegate = null;
-            unloadedDelegate = (param0, param1) =>
+            unloadedDelegate = (sender, args) =>
                                    {
                                        try
                                        {

@@ -69,7 +69,7 @@ namespace braleTo.Common.Ads.AdProviders.AdMobi
             wb.Navigating += wbDelegate;
 
             RoutedEventHandler unloadedDelegate = null;
-            unloadedDelegate = (param0, param1) =>
+            unloadedDelegate = (sender, args) =>
                                    {
                                        try
                                        {

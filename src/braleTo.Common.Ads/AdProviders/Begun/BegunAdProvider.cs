@@ -38,7 +38,7 @@ namespace braleTo.Common.Ads.AdProviders.Begun
                                      };
 
 
-            RoutedEventHandler begunLoadedDelegate = (param0, param1) =>
+            RoutedEventHandler begunLoadedDelegate = (sender, args) =>
                                                          {
                                                              try
                                                              {
@@ -85,7 +85,7 @@ namespace braleTo.Common.Ads.AdProviders.Begun
 
 
             RoutedEventHandler begunUnloadedDelegate = null;
-            begunUnloadedDelegate = (param0, param1) =>
+            begunUnloadedDelegate = (sender, args) =>
                                         {
                                             try
                                             {

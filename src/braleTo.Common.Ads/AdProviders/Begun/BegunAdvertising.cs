@@ -117,7 +117,7 @@ namespace Begun.Ads.WindowsPhone7
                         // silent catch
                     }
                 });
-                NetworkInterfaceTypeChanged = delegate(object param0, EventArgs param1)
+                NetworkInterfaceTypeChanged = delegate(object source, EventArgs args)
                 {
                     if (Utils.monitorNetStateOk(_currentNetworkType))
                     {

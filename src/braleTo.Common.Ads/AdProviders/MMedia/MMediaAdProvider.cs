@@ -27,7 +27,7 @@ namespace braleTo.Common.Ads.AdProviders.MMedia
             };
 
             RoutedEventHandler unloadedDelegate = null;
-            unloadedDelegate = (param0, param1) =>
+            unloadedDelegate = (sender, args) =>
                                    {
                                        try
                                        {

@@ -149,7 +149,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                                                                                                         link = linkAttribute.Value;
                                                                                                                         CurrentAction = () => GotoAd(link);
                                                                                                                         LayoutRoot.Tap -= null;
-                                                                                                                        LayoutRoot.Tap += (param0, param1) => GotoAd(link);
+                                                                                                                        LayoutRoot.Tap += (element, args) => GotoAd(link);
                                                                                                                     }
 
                                                                                                                     if (imageAttribute != null)
@@ -161,7 +161,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                                                                                                     {
                                                                                                                         Image.Source = new BitmapImage(new Uri(imageUri));
                                                                                                                         Image.Tap -= null;
-                                                                                                                        Image.Tap += (param0, param1) => GotoAd(link);
+                                                                                                                        Image.Tap += (element, args) => GotoAd(link);
                                                                                                                     }
 
                                                                                                                     if (string.IsNullOrEmpty(title) && string.IsNullOrEmpty(content) && !string.IsNullOrEmpty(imageUri))
@@ -178,7 +178,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
 
                                                                                                                     if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(imageUri))
                                                                                                                     {
-                                                                                                                        _timer.Tick += (param0, param1) =>
+                                                                                                                        _timer.Tick += (timer, args) =>
                                                                                                                                        {
                                                                                                                                            Deployment.Current.Dispatcher.BeginInvoke(() =>
                                                                                                                                                                                      {

@@ -24,7 +24,7 @@ namespace braleTo.Common.Ads.AdProviders.SupportAd
 
             supportControl.Loaded += loadedDelegate;
             RoutedEventHandler unloadedDelegate = null;
-            unloadedDelegate = (param0, param1) =>
+            unloadedDelegate = (sender, args) =>
                                {
                                    try
                                    {

@@ -21,7 +21,7 @@ namespace braleTo.Common.Ads.AdProviders.TorraNor
             var adControl = new TorranorAd(AppId1, TorranorAd.IaAdType.IaAdType_Banner, 180, optionalParams);
 
             TorranorAd.IaAdClicked bannerClickedDelegate =
-                arg1 =>
+                sender =>
                     {
                         try
                         {
@@ -32,7 +32,7 @@ namespace braleTo.Common.Ads.AdProviders.TorraNor
             adControl.AdClicked += bannerClickedDelegate;
 
             TorranorAd.IaAdReceived bannerDisplayedEventHandler =
-                arg1 =>
+                sender =>
                     {
                         try
                         {
@@ -44,7 +44,7 @@ namespace braleTo.Common.Ads.AdProviders.TorraNor
 
 
             TorranorAd.IaAdFailed loadingFailedEventHandler =
-                arg1 =>
+                sender =>
                     {
                         try
                         {
@@ -55,7 +55,7 @@ namespace braleTo.Common.Ads.AdProviders.TorraNor
             adControl.AdFailed += loadingFailedEventHandler;
 
             TorranorAd.IaDefaultAdReceived defaultAdReceived =
-                arg1 =>
+                sender =>
                 {
                     try
                     {
@@ -67,7 +67,7 @@ namespace braleTo.Common.Ads.AdProviders.TorraNor
 
             RoutedEventHandler unloadedDelegate = null;
             unloadedDelegate =
-                (param0, param1) =>
+                (sender, args) =>
                     {
                         try
                         {
