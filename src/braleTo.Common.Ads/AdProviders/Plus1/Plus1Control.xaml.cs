@@ -120,9 +120,9 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                                               var doc = XDocument.Parse(resultString);
                                                               if (doc.Root != null)
                                                               {
-                                                                  var titleAttribute = doc.Root.Element("title");
-                                                                  var contentAttribute = doc.Root.Element("content");
-                                                                  var linkAttribute = doc.Root.Element("link");
+                                                                  var titleElement = doc.Root.Element("title");
+                                                                  var contentElement = doc.Root.Element("content");
+                                                                  var linkElement = doc.Root.Element("link");
 
                                                                   var title = string.Empty;
                                                                   var content = string.Empty;
@@ -131,30 +131,30 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
 
                                                                   Deployment.Current.Dispatcher.BeginInvoke(() =>
                                                                                                                 {
-                                                                                                                    var imageAttribute = doc.Root.Element("pictureUrlPng");
-                                                                                                                    if (titleAttribute != null)
+                                                                                                                    var imageElement = doc.Root.Element("pictureUrlPng");
+                                                                                                                    if (titleElement != null)
                                                                                                                     {
-                                                                                                                        title = titleAttribute.Value;
+                                                                                                                        title = titleElement.Value;
                                                                                                                         Header.Text = title;
                                                                                                                     }
 
-                                                                                                                    if (contentAttribute != null)
+                                                                                                                    if (contentElement != null)
                                                                                                                     {
-                                                                                                                        content = contentAttribute.Value;
+                                                                                                                        content = contentElement.Value;
                                                                                                                         Content.Text = content;
                                                                                                                     }
 
-                                                                                                                    if (linkAttribute != null)
+                                                                                                                    if (linkElement != null)
                                                                                                                     {
-                                                                                                                        link = linkAttribute.Value;
+                                                                                                                        link = linkElement.Value;
                                                                                                                         CurrentAction = () => GotoAd(link);
                                                                                                                         LayoutRoot.Tap -= null;
                                                                                                                         LayoutRoot.Tap += (element, args) => GotoAd(link);
                                                                                                                     }
 
-                                                                                                                    if (imageAttribute != null)
+                                                                                                                    if (imageElement != null)
                                                                                                                     {
-                                                                                                                        imageUri = imageAttribute.Value;
+                                                                                                                        imageUri = imageElement.Value;
                                                                                                                     }
 
                                                                                                                     if (!string.IsNullOrEmpty(imageUri))
