@@ -36,7 +36,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                              {
                                                  var reqs = (HttpWebRequest)r.AsyncState;
                                                  var res = (HttpWebResponse)reqs.EndGetResponse(r);
-                                                 if ((int)res.StatusCode == 200)
+                                                 if (res.StatusCode == HttpStatusCode.OK)
                                                  {
                                                      if (!Cookies.Any() && res.Cookies != null && res.Cookies.Count > 0)
                                                      {
