@@ -6,7 +6,7 @@ namespace braleTo.Common.Ads.Core
     {
         public static AdSettings GetDefaultSettings()
         {
-            AdSettings result = new AdSettings
+            return new AdSettings
             {
                 Version = 0,
 
@@ -19,8 +19,6 @@ namespace braleTo.Common.Ads.Core
 
                 ShowAds = true
             };
-
-            return result;
         }
     }
 }

@@ -44,8 +44,7 @@ namespace braleTo.Common.Ads.AdProviders.InMobi
                                    };
 
             adControl.Unloaded += unloadedDelegate;
-			var adRequest = new global::InMobi.WP.AdSDK.IMAdRequest();
-			adControl.IMAdRequest = adRequest;
+			adControl.IMAdRequest = new global::InMobi.WP.AdSDK.IMAdRequest();
 			return adControl;
         }
 
