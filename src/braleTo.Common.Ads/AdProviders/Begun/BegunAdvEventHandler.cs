@@ -1,12 +1,8 @@
+using System;
+
 namespace Begun.Ads.WindowsPhone7
 {
-    public class BegunAdvEventArgs
-    {
-        public string EventType = "";
-        public string EventMessage = "";
-        public BegunAdvEventArgs()
-        {
-        }
-    }
-
+    public delegate void BegunAdvEventHandler(
+            Object source,
+            BegunAdvEventArgs args);
 }

@@ -1,8 +1,0 @@
-using System;
-
-namespace Begun.Ads.WindowsPhone7
-{
-    public delegate void BegunAdvEventHandler(
-            Object source,
-            BegunAdvEventArgs args);
-}
