@@ -123,21 +123,21 @@ namespace Torranor.Ad
             newColor.G = 0x1E;
             darkGreyBrightBrush = new SolidColorBrush(newColor);
 
-            Rectangle MediuimBrighundImage = new Rectangle();
-            MediuimBrighundImage.Fill = darkGreyMediumBrush;
-            MediuimBrighundImage.Width = internalWebBrowser.Width;
-            MediuimBrighundImage.Height = 25;
-            Canvas.SetLeft(MediuimBrighundImage, 0);
-            Canvas.SetTop(MediuimBrighundImage, 0);
-            navigationCanvas.Children.Add(MediuimBrighundImage);
+            Rectangle mediumBackground = new Rectangle();
+            mediumBackground.Fill = darkGreyMediumBrush;
+            mediumBackground.Width = internalWebBrowser.Width;
+            mediumBackground.Height = 25;
+            Canvas.SetLeft(mediumBackground, 0);
+            Canvas.SetTop(mediumBackground, 0);
+            navigationCanvas.Children.Add(mediumBackground);
 
-            Rectangle Backwardbrightimage = new Rectangle();
-            Backwardbrightimage.Fill = darkGreyBrightBrush;
-            Backwardbrightimage.Width = internalWebBrowser.Width;
-            Backwardbrightimage.Height = 25;
-            Canvas.SetLeft(Backwardbrightimage, 0);
-            Canvas.SetTop(Backwardbrightimage, 25);
-            navigationCanvas.Children.Add(Backwardbrightimage);
+            Rectangle brightBackground = new Rectangle();
+            brightBackground.Fill = darkGreyBrightBrush;
+            brightBackground.Width = internalWebBrowser.Width;
+            brightBackground.Height = 25;
+            Canvas.SetLeft(brightBackground, 0);
+            Canvas.SetTop(brightBackground, 25);
+            navigationCanvas.Children.Add(brightBackground);
 
             Button backButton = new Button();
             backButton.Width = 50;
@@ -331,9 +331,9 @@ namespace Torranor.Ad
                     else if (url.StartsWith("zune:"))
                     {
                         // zune
-                        MarketplaceDetailTask sampleTask = new MarketplaceDetailTask();
-                        sampleTask.ContentIdentifier = url.Substring(url.IndexOf('=') + 1);
-                        sampleTask.Show();
+                        MarketplaceDetailTask marketplaceTask = new MarketplaceDetailTask();
+                        marketplaceTask.ContentIdentifier = url.Substring(url.IndexOf('=') + 1);
+                        marketplaceTask.Show();
                         goBackAgain = true;
                         return true;
                     }
