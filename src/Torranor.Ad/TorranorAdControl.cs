@@ -344,8 +344,8 @@ namespace Torranor.Ad
 
             version += windowsVersion;
 
-            string envsi = Environment.OSVersion.Version.ToString();
-            version += envsi.Substring(0, envsi.IndexOf('.', 2));
+            string osVersion = Environment.OSVersion.Version.ToString();
+            version += osVersion.Substring(0, osVersion.IndexOf('.', 2));
 
             version += SDK_VERSION;
         }
@@ -357,7 +357,7 @@ namespace Torranor.Ad
 
         public void changeOrientationFromInterstitial()
         {
-            double[] screenDims = getScreenDimsensions();
+            double[] screenDims = getScreenDimensions();
             iaWebBrowser.Width = screenDims[SCREEN_DIMS_WIDTH_INDEX];
             iaWebBrowser.Height = screenDims[SCREEN_DIMS_HEIGHT_INDEX];
         }
@@ -571,7 +571,7 @@ namespace Torranor.Ad
                 timeout = new DispatcherTimer();
 
                 timeout.Interval = TimeSpan.FromMilliseconds(webTimeout);
-                timeout.Tick += new EventHandler(webTimout_tick);
+                timeout.Tick += new EventHandler(webTimeout_tick);
                 timeout.Start();
 
                 webClient.DownloadStringAsync(new Uri(GetRequestUrl()));
@@ -650,7 +650,7 @@ namespace Torranor.Ad
 
 
 
-        private void webTimout_tick(object sender, EventArgs e)
+        private void webTimeout_tick(object sender, EventArgs e)
         {
             timeout.Stop();
 
@@ -1130,7 +1130,7 @@ namespace Torranor.Ad
             }
         }
 
-        private double[] getScreenDimsensions()
+        private double[] getScreenDimensions()
         {
             double[] retVal = new double[2];
 
@@ -1184,7 +1184,7 @@ namespace Torranor.Ad
                     else
                     {
                         // we need to expand the ad size to full screen
-                        double[] screenDims = getScreenDimsensions();
+                        double[] screenDims = getScreenDimensions();
                         w = (int)screenDims[SCREEN_DIMS_WIDTH_INDEX];
                         h = (int)screenDims[SCREEN_DIMS_HEIGHT_INDEX];
                     }
