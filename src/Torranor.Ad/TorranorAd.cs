@@ -507,7 +507,7 @@ namespace Torranor.Ad
                 return false;
             }
 
-            if ((int)adType < 1 || (int)adType > 3)
+            if (adType < IaAdType.IaAdType_Banner || adType > IaAdType.IaAdType_Interstitial)
             {
                 System.Diagnostics.Debug.WriteLine("TorranorAd: adType is missing or not valid");
                 return false;

@@ -1141,13 +1141,13 @@ namespace Torranor.Ad
 
             if (mPageOrientation == PageOrientation.LandscapeLeft || mPageOrientation == PageOrientation.LandscapeRight || mPageOrientation == PageOrientation.Landscape)
             {
-                retVal[0] = Application.Current.RootVisual.RenderSize.Height;
-                retVal[1] = Application.Current.RootVisual.RenderSize.Width;
+                retVal[SCREEN_DIMS_WIDTH_INDEX] = Application.Current.RootVisual.RenderSize.Height;
+                retVal[SCREEN_DIMS_HEIGHT_INDEX] = Application.Current.RootVisual.RenderSize.Width;
             }
             else
             {
-                retVal[0] = Application.Current.RootVisual.RenderSize.Width;
-                retVal[1] = Application.Current.RootVisual.RenderSize.Height;
+                retVal[SCREEN_DIMS_WIDTH_INDEX] = Application.Current.RootVisual.RenderSize.Width;
+                retVal[SCREEN_DIMS_HEIGHT_INDEX] = Application.Current.RootVisual.RenderSize.Height;
             }
 
             return retVal;
