@@ -732,9 +732,7 @@ namespace Torranor.Ad
                         fs.Read(buffer, 0, (int)Length);
 
 
-                        String cuidString = Encoding.UTF8.GetString(buffer, 0, (int)Length);
-
-                        cuid = cuidString;
+                        cuid = Encoding.UTF8.GetString(buffer, 0, (int)Length);
 
                         DateTimeOffset storedDateTime = store.GetLastWriteTime(filename);
 
@@ -782,9 +780,7 @@ namespace Torranor.Ad
                         // Read and close the file.
                         fs.Read(buffer, 0, (int)Length);
 
-                        string resultSTr = Encoding.UTF8.GetString(buffer, 0, (int)Length);
-
-                        return resultSTr;
+                        return Encoding.UTF8.GetString(buffer, 0, (int)Length);
                     }
                     catch { }
                 }
