@@ -610,17 +610,17 @@ namespace Torranor.Ad
 
             StringBuilder sb = new StringBuilder("----------------------------------------\n");
 
-            string res1 = validateSingleRequiredParam(optionalParams, IaOptionalParams.Key_RequiredAdWidth);
-            if (!res1.Equals(VALIDATE_SINGLE_REQ_PARAM_OK))
+            string widthResult = validateSingleRequiredParam(optionalParams, IaOptionalParams.Key_RequiredAdWidth);
+            if (!widthResult.Equals(VALIDATE_SINGLE_REQ_PARAM_OK))
             {
-                sb.Append("TorranorAd: ").Append(res1).Append("\n");
+                sb.Append("TorranorAd: ").Append(widthResult).Append("\n");
                 wasError = true;
             }
 
-            string res2 = validateSingleRequiredParam(optionalParams, IaOptionalParams.Key_RequiredAdHeight);
-            if (!res2.Equals(VALIDATE_SINGLE_REQ_PARAM_OK))
+            string heightResult = validateSingleRequiredParam(optionalParams, IaOptionalParams.Key_RequiredAdHeight);
+            if (!heightResult.Equals(VALIDATE_SINGLE_REQ_PARAM_OK))
             {
-                sb.Append("TorranorAd: ").Append(res2).Append("\n");
+                sb.Append("TorranorAd: ").Append(heightResult).Append("\n");
                 wasError = true;
             }
 
