@@ -344,8 +344,8 @@ namespace Torranor.Ad
 
             version += windowsVersion;
 
-            string envsi = Environment.OSVersion.Version.ToString();
-            version += envsi.Substring(0, envsi.IndexOf('.', 2));
+            string osVersion = Environment.OSVersion.Version.ToString();
+            version += osVersion.Substring(0, osVersion.IndexOf('.', 2));
 
             version += SDK_VERSION;
         }
@@ -357,7 +357,7 @@ namespace Torranor.Ad
 
         public void changeOrientationFromInterstitial()
         {
-            double[] screenDims = getScreenDimsensions();
+            double[] screenDims = getScreenDimensions();
             iaWebBrowser.Width = screenDims[SCREEN_DIMS_WIDTH_INDEX];
             iaWebBrowser.Height = screenDims[SCREEN_DIMS_HEIGHT_INDEX];
         }
@@ -571,7 +571,7 @@ namespace Torranor.Ad
                 timeout = new DispatcherTimer();
 
                 timeout.Interval = TimeSpan.FromMilliseconds(webTimeout);
-                timeout.Tick += new EventHandler(webTimout_tick);
+                timeout.Tick += new EventHandler(webTimeout_tick);
                 timeout.Start();
 
                 webClient.DownloadStringAsync(new Uri(GetRequestUrl()));
@@ -650,7 +650,7 @@ namespace Torranor.Ad
 
 
 
-        private void webTimout_tick(object sender, EventArgs e)
+        private void webTimeout_tick(object sender, EventArgs e)
         {
             timeout.Stop();
 
@@ -732,9 +732,7 @@ namespace Torranor.Ad
                         fs.Read(buffer, 0, (int)Length);
 
 
-                        String cuidString = Encoding.UTF8.GetString(buffer, 0, (int)Length);
-
-                        cuid = cuidString;
+                        cuid = Encoding.UTF8.GetString(buffer, 0, (int)Length);
 
                         DateTimeOffset storedDateTime = store.GetLastWriteTime(filename);
 
@@ -782,9 +780,7 @@ namespace Torranor.Ad
                         // Read and close the file.
                         fs.Read(buffer, 0, (int)Length);
 
-                        string resultSTr = Encoding.UTF8.GetString(buffer, 0, (int)Length);
-
-                        return resultSTr;
+                        return Encoding.UTF8.GetString(buffer, 0, (int)Length);
                     }
                     catch { }
                 }
@@ -1130,7 +1126,7 @@ namespace Torranor.Ad
             }
         }
 
-        private double[] getScreenDimsensions()
+        private double[] getScreenDimensions()
         {
             double[] retVal = new double[2];
 
@@ -1141,13 +1137,13 @@ namespace Torranor.Ad
 
             if (mPageOrientation == PageOrientation.LandscapeLeft || mPageOrientation == PageOrientation.LandscapeRight || mPageOrientation == PageOrientation.Landscape)
             {
-                retVal[0] = Application.Current.RootVisual.RenderSize.Height;
-                retVal[1] = Application.Current.RootVisual.RenderSize.Width;
+                retVal[SCREEN_DIMS_WIDTH_INDEX] = Application.Current.RootVisual.RenderSize.Height;
+                retVal[SCREEN_DIMS_HEIGHT_INDEX] = Application.Current.RootVisual.RenderSize.Width;
             }
             else
             {
-                retVal[0] = Application.Current.RootVisual.RenderSize.Width;
-                retVal[1] = Application.Current.RootVisual.RenderSize.Height;
+                retVal[SCREEN_DIMS_WIDTH_INDEX] = Application.Current.RootVisual.RenderSize.Width;
+                retVal[SCREEN_DIMS_HEIGHT_INDEX] = Application.Current.RootVisual.RenderSize.Height;
             }
 
             return retVal;
@@ -1184,7 +1180,7 @@ namespace Torranor.Ad
                     else
                     {
                         // we need to expand the ad size to full screen
-                        double[] screenDims = getScreenDimsensions();
+                        double[] screenDims = getScreenDimensions();
                         w = (int)screenDims[SCREEN_DIMS_WIDTH_INDEX];
                         h = (int)screenDims[SCREEN_DIMS_HEIGHT_INDEX];
                     }
