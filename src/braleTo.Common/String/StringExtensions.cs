@@ -15,8 +15,7 @@ namespace braleTo.Common.String
             int end = start < 0 ? -1 : src.IndexOf(findto, start + findfrom.Length);
             if ((start < 0) || (end < 0)) return "";
 
-            string result = src.Substring(start + findfrom.Length, end - start - findfrom.Length);
-            return result;
+            return src.Substring(start + findfrom.Length, end - start - findfrom.Length);
         }
     }
 }
