@@ -6,7 +6,7 @@ namespace braleTo.Common.Culture
 {
     public class CultureHelper
     {
-        private static readonly List<string> SngCultures = new List<string>
+        private static readonly List<string> SngCountries = new List<string>
         {
             "RU",
             "UA",
@@ -24,7 +24,7 @@ namespace braleTo.Common.Culture
             currentCulture = currentCulture.Substring(currentCulture.LastIndexOf('-') + 1); // the country code: "UA" of "uk-UA"
 
             if (!string.IsNullOrEmpty(currentCulture) &&
-                SngCultures.Contains(currentCulture.ToUpperInvariant()))
+                SngCountries.Contains(currentCulture.ToUpperInvariant()))
             {
                 res = true;
             }
