@@ -106,10 +106,10 @@ namespace braleTo.QuestionAction.Core.Repositories
             
             if (taskPackageCodes.Contains("HandMade"))
             {
-                var bookmarkTasks = StorageAccessor.GetData<List<Task>>(TasksKey, false);
-                if (bookmarkTasks != null && bookmarkTasks.Any())
+                var handMadeTasks = StorageAccessor.GetData<List<Task>>(TasksKey, false);
+                if (handMadeTasks != null && handMadeTasks.Any())
                 {
-                    tasks.AddRange(bookmarkTasks);
+                    tasks.AddRange(handMadeTasks);
                 }    
             }
 
