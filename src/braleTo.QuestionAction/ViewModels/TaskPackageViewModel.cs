@@ -179,7 +179,7 @@ namespace braleTo.QuestionAction.ViewModels
             {
                 task.IsVisible = !task.IsVisible;
 
-                var messagePropmt =  new MessagePrompt
+                var messagePrompt =  new MessagePrompt
                 {
                     Message = AppResources.Error_CannotToggleTaskVisibilityNoMoreTasks,
                     VerticalAlignment = VerticalAlignment.Center
@@ -188,10 +188,10 @@ namespace braleTo.QuestionAction.ViewModels
                 var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
                 if (controlTemplate != null)
                 {
-                    messagePropmt.Template = controlTemplate;
+                    messagePrompt.Template = controlTemplate;
                 }
 
-                messagePropmt.Show();
+                messagePrompt.Show();
             }
 
             RaisePropertyChanged(() => TaskPackage);
@@ -204,7 +204,7 @@ namespace braleTo.QuestionAction.ViewModels
                 return;
             }
 
-            var messagePropmt = new MessagePrompt
+            var messagePrompt = new MessagePrompt
             {
                 IsCancelVisible = true,
                 VerticalAlignment = VerticalAlignment.Center,
@@ -214,11 +214,11 @@ namespace braleTo.QuestionAction.ViewModels
             var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
             if (controlTemplate != null)
             {
-                messagePropmt.Template = controlTemplate;
+                messagePrompt.Template = controlTemplate;
             }
 
             // Wire event
-            messagePropmt.Completed += (sender, args) =>
+            messagePrompt.Completed += (sender, args) =>
                 {
                     if (args.PopUpResult == PopUpResult.Ok)
                     {
@@ -233,21 +233,21 @@ namespace braleTo.QuestionAction.ViewModels
                 };
 
             // Show
-            messagePropmt.Show();
+            messagePrompt.Show();
         }
 
         private void OnEditTaskCommand(Task task)
         {
             HasEditErrors = false;
 
-            var messagePropmt = new MessagePrompt
+            var messagePrompt = new MessagePrompt
             {
                 IsCancelVisible = true,
                 VerticalAlignment = VerticalAlignment.Center,
                 Body = new TaskUserControl(),
             };
 
-            EditTaskPrompt = messagePropmt;
+            EditTaskPrompt = messagePrompt;
 
             CurrentTask = new Task
                               {
@@ -299,14 +299,14 @@ namespace braleTo.QuestionAction.ViewModels
 
             CurrentTask = newTask;
 
-            var messagePropmt = new MessagePrompt
+            var messagePrompt = new MessagePrompt
             {
                 IsCancelVisible = true,
                 VerticalAlignment = VerticalAlignment.Center,
                 Body = new TaskUserControl(),
             };
 
-            EditTaskPrompt = messagePropmt;
+            EditTaskPrompt = messagePrompt;
 
             var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
             if (controlTemplate != null)
