@@ -240,14 +240,12 @@ namespace braleTo.QuestionAction.ViewModels
         {
             HasEditErrors = false;
 
-            var messagePrompt = new MessagePrompt
+            EditTaskPrompt = new MessagePrompt
             {
                 IsCancelVisible = true,
                 VerticalAlignment = VerticalAlignment.Center,
                 Body = new TaskUserControl(),
             };
-
-            EditTaskPrompt = messagePrompt;
 
             CurrentTask = new Task
                               {
@@ -299,14 +297,12 @@ namespace braleTo.QuestionAction.ViewModels
 
             CurrentTask = newTask;
 
-            var messagePrompt = new MessagePrompt
+            EditTaskPrompt = new MessagePrompt
             {
                 IsCancelVisible = true,
                 VerticalAlignment = VerticalAlignment.Center,
                 Body = new TaskUserControl(),
             };
-
-            EditTaskPrompt = messagePrompt;
 
             var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
             if (controlTemplate != null)
