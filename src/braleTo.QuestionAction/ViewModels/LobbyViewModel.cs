@@ -405,8 +405,8 @@ namespace braleTo.QuestionAction.ViewModels
 
         private void OnStartNewGameCommand()
         {
-            var selectedPlayers = ValidateForErrors();
-            if (selectedPlayers)
+            var isValid = ValidateForErrors();
+            if (isValid)
             {
                 try
                 {
