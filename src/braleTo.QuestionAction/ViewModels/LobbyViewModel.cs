@@ -162,14 +162,13 @@ namespace braleTo.QuestionAction.ViewModels
 
         private ObservableCollection<TaskPackageNPC> FillPackages(System.Collections.Generic.IEnumerable<TaskPackage> taskPackages)
         {
-            var taskPackageNPC = taskPackages.Select(taskPackage => new TaskPackageNPC
+            var taskPackageNPCs = taskPackages.Select(taskPackage => new TaskPackageNPC
                 {
                     Code = taskPackage.Code,
                     IsSelected = true
                 }).ToList();
 
-            var taskPackageNPCs = new ObservableCollection<TaskPackageNPC>(taskPackageNPC);
-            return taskPackageNPCs;
+            return new ObservableCollection<TaskPackageNPC>(taskPackageNPCs);
         }
 
         private void LoadLastPlayedPlayers()
