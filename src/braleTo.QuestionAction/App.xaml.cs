@@ -32,7 +32,7 @@ namespace braleTo.QuestionAction
             // Phone-specific initialization
             InitializePhoneApplication();
 
-            BootstrapEvents.ExecuteOnCs();
+            BootstrapEvents.ExecuteOnConstructor();
         }
 
         private void Application_Launching(object sender, LaunchingEventArgs e)

@@ -50,7 +50,7 @@ namespace braleTo.QuestionAction.Helpers
             
         }
 
-        public static void ExecuteOnCs()
+        public static void ExecuteOnConstructor()
         {
             ThemeManager.ToDarkTheme();
 
