@@ -30,8 +30,8 @@ namespace braleTo.QuestionAction.Helpers
             var taskRepo = ServiceLocator.Current.GetInstance<ITaskRepository>();
             taskRepo.UploadDefaultTasks(TaskAddAction.UploadIfNotExists);
 
-            var gsRepo = ServiceLocator.Current.GetInstance<IGameSettingRepository>();
-            gsRepo.SetDefaultSettings();
+            var gameSettingRepo = ServiceLocator.Current.GetInstance<IGameSettingRepository>();
+            gameSettingRepo.SetDefaultSettings();
 
 
             var appSettingRepo = ServiceLocator.Current.GetInstance<IAppSettingRepository>();
