@@ -34,9 +34,9 @@ namespace braleTo.QuestionAction.GameLogics
                                  };
 
             var rateRepository = ServiceLocator.Current.GetInstance<IRateRepository>();
-            bool ratingEnabled = rateRepository.HasRated();
+            bool hasRated = rateRepository.HasRated();
 
-            newGameDetails.GameTasks = _taskRepository.GetAllTasks(ratingEnabled, request.TaskPackageCodes)
+            newGameDetails.GameTasks = _taskRepository.GetAllTasks(hasRated, request.TaskPackageCodes)
                 .Where(x => x.MinimalPlayersNeeded == null || (x.MinimalPlayersNeeded != null && x.MinimalPlayersNeeded.Value <= newGameDetails.Players.Count))
                 .ToList();
 
