@@ -98,7 +98,6 @@ namespace braleTo.QuestionAction
         }
 
         // Do not add any additional code to this method
-        // Do not add any additional code to this method
         private void CompleteInitializePhoneApplication(object sender, NavigationEventArgs e)
         {
             // Set the root visual to allow the application to render
