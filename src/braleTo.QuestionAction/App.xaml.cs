@@ -32,7 +32,7 @@ namespace braleTo.QuestionAction
             // Phone-specific initialization
             InitializePhoneApplication();
 
-            BootstrapEvents.ExecuteOnCs();
+            BootstrapEvents.ExecuteOnConstructor();
         }
 
         private void Application_Launching(object sender, LaunchingEventArgs e)
@@ -97,7 +97,6 @@ namespace braleTo.QuestionAction
             phoneApplicationInitialized = true;
         }
 
-        // Do not add any additional code to this method
         // Do not add any additional code to this method
         private void CompleteInitializePhoneApplication(object sender, NavigationEventArgs e)
         {
