@@ -381,8 +381,8 @@ namespace braleTo.QuestionAction.Controllers
                     remainingTime = 0;
                 }
 
-                var timeSpeanObject = TimeSpan.FromMinutes(remainingTime);
-                var remainingTimeFormatted = string.Format("{0:D2}:{1:D2}", timeSpeanObject.Hours, timeSpeanObject.Minutes);
+                var timeSpanObject = TimeSpan.FromMinutes(remainingTime);
+                var remainingTimeFormatted = string.Format("{0:D2}:{1:D2}", timeSpanObject.Hours, timeSpanObject.Minutes);
 
                 GameViewModel.SetFormattedRemainingTime(remainingTimeFormatted);
             }
