@@ -239,10 +239,10 @@ namespace PhoneHost
             OnUiThread(() => prompt.OnCompleted(new PopUpEventArgs<string, PopUpResult> { PopUpResult = ok ? PopUpResult.Ok : PopUpResult.Cancelled }));
         }
 
-        /// <summary>A prompt given the theme's MsgPropmtNoOkButton template has its buttons in its body.</summary>
+        /// <summary>A prompt given the theme's MsgPromptNoOkButton template has its buttons in its body.</summary>
         private static bool HasOkButton(MessagePrompt prompt)
         {
-            return prompt.Template == null || prompt.Template != Application.Current.Resources["MsgPropmtNoOkButton"];
+            return prompt.Template == null || prompt.Template != Application.Current.Resources["MsgPromptNoOkButton"];
         }
 
         #endregion

@@ -71,7 +71,7 @@ namespace QuestionAction.Tests
             Assert.Equal(new[] { "Light", "Medium", "Hardcore", "ForTwo", "HandMade" }, albums.Select(a => a.Code));
             Assert.NotEmpty(albums[0].Tasks);
             Assert.Equal(Colors.Black, _app.Resources["PhoneBackgroundColor"]);
-            Assert.NotNull(_app.Resources["MsgPropmtNoOkButton"]); // the WVGA theme merged
+            Assert.NotNull(_app.Resources["MsgPromptNoOkButton"]); // the WVGA theme merged
         }
 
         [Fact]

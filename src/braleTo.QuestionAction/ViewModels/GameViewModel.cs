@@ -256,7 +256,7 @@ namespace braleTo.QuestionAction.ViewModels
 				Body = new ToggleTaskVisibilityPopupControl { DataContext = popupViewModel }
 			};
 
-			var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
+			var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoBorderWithOkButton");
 			if (controlTemplate != null)
 			{
 				messagePrompt.Template = controlTemplate;
@@ -292,7 +292,7 @@ namespace braleTo.QuestionAction.ViewModels
 					VerticalAlignment = VerticalAlignment.Center
 				};
 
-				var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
+				var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoBorderWithOkButton");
 				if (controlTemplate != null)
 				{
 					messagePrompt.Template = controlTemplate;

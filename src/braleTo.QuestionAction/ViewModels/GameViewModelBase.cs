@@ -99,7 +99,7 @@ namespace braleTo.QuestionAction.ViewModels
 					MessagePrompt = new MessagePrompt();
 					MessagePrompt.Body = new PausedUserControl();
 
-					var resourceFromMergedDictionaries = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
+					var resourceFromMergedDictionaries = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoOkButton");
 					if (resourceFromMergedDictionaries != null)
 					{
 						MessagePrompt.Template = resourceFromMergedDictionaries;

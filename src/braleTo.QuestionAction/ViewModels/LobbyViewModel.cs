@@ -320,7 +320,7 @@ namespace braleTo.QuestionAction.ViewModels
             BuyMePopup = new MessagePrompt { Body = new BuyMePopupControl() };
 
             var msgPromptNoOkButtonTemplate
-               = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
+               = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoOkButton");
             if (msgPromptNoOkButtonTemplate != null)
             {
                 BuyMePopup.Template = msgPromptNoOkButtonTemplate;
@@ -388,7 +388,7 @@ namespace braleTo.QuestionAction.ViewModels
             var popup = new MessagePrompt { Body = new GameTypeInfoPopupControl { DataContext = gameType } };	
             popup.VerticalAlignment = VerticalAlignment.Center;
             
-            var msgPromptWithOkButtonTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
+            var msgPromptWithOkButtonTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoBorderWithOkButton");
             if (msgPromptWithOkButtonTemplate != null)
             {
                 popup.Template = msgPromptWithOkButtonTemplate;
@@ -436,7 +436,7 @@ namespace braleTo.QuestionAction.ViewModels
 
                     var msgPromptWithOkButtonTemplate
                         = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>(
-                            "MsgPropmtNoBorderWithOkButton");
+                            "MsgPromptNoBorderWithOkButton");
 
                     if (msgPromptWithOkButtonTemplate != null)
                     {

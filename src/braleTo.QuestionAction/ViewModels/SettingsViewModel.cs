@@ -114,7 +114,7 @@ namespace braleTo.QuestionAction.ViewModels
                  Body = new BuyMePopupControl()
             };
 
-            var template = Resources.XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
+            var template = Resources.XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoOkButton");
             if (template != null)
             {
                 BuyMePopup.Template = template;
@@ -126,7 +126,7 @@ namespace braleTo.QuestionAction.ViewModels
         private void OnRestoreDefaultTasksCommand()
         {
             var dialog = new MessagePrompt { Message = AppResources.Settings_RestoreDefaultTasks_Question, IsCancelVisible = true, VerticalAlignment = System.Windows.VerticalAlignment.Center };
-            var template = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
+            var template = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoBorderWithOkButton");
 
             if (template != null)
             {

@@ -185,7 +185,7 @@ namespace braleTo.QuestionAction.ViewModels
                     VerticalAlignment = VerticalAlignment.Center
                 };
 
-                var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
+                var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoBorderWithOkButton");
                 if (controlTemplate != null)
                 {
                     messagePrompt.Template = controlTemplate;
@@ -211,7 +211,7 @@ namespace braleTo.QuestionAction.ViewModels
                 Body = new ConfirmDeleteTaskPopupControl(),
             };
 
-            var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoBorderWithOkButton");
+            var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoBorderWithOkButton");
             if (controlTemplate != null)
             {
                 messagePrompt.Template = controlTemplate;
@@ -254,7 +254,7 @@ namespace braleTo.QuestionAction.ViewModels
                               };
 
 
-            var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
+            var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoOkButton");
             if (controlTemplate != null)
             {
                 EditTaskPrompt.Template = controlTemplate;
@@ -304,7 +304,7 @@ namespace braleTo.QuestionAction.ViewModels
                 Body = new TaskUserControl(),
             };
 
-            var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPropmtNoOkButton");
+            var controlTemplate = XamlResourceHelper.GetResourceFromMergedDictionaries<ControlTemplate>("MsgPromptNoOkButton");
             if (controlTemplate != null)
             {
                 EditTaskPrompt.Template = controlTemplate;
