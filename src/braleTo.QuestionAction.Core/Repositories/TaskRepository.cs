@@ -165,9 +165,9 @@ namespace braleTo.QuestionAction.Core.Repositories
                     {
                         task.IsVisible = true;
                     }
-                }
 
-                StorageAccessor.AddOrUpdate(taskPackageCode, taskPackage);
+                    StorageAccessor.AddOrUpdate(taskPackageCode, taskPackage);
+                }
             }
 
             var handmadeTasks=StorageAccessor.GetData<List<Task>>(TasksKey, false);
