@@ -182,7 +182,7 @@ namespace braleTo.QuestionAction.Controllers
         public bool Surrender()
         {
             GamePropertiesController.GetCurrentPlayer().IsRetired = true;
-            GamePropertiesController.GetCurrentPlayer().RetiredAt = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc);
+            GamePropertiesController.GetCurrentPlayer().RetiredAt = DateTime.UtcNow;
 
             return CheckGameStatusAndContinue();
         }
@@ -262,7 +262,7 @@ namespace braleTo.QuestionAction.Controllers
 
                 if (this.CurrentGame.GameType == GameType.PointsWithTimeLimit)
                 {
-                    this.CurrentGame.CheckpointTimeSpent = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc);
+                    this.CurrentGame.CheckpointTimeSpent = DateTime.UtcNow;
                     TimerOnTick(_gameTimer, null);
                     _gameTimer.Start();
                 }
@@ -295,7 +295,7 @@ namespace braleTo.QuestionAction.Controllers
 
             if (this.CurrentGame.GameType == GameType.PointsWithTimeLimit)
             {
-                this.CurrentGame.CheckpointTimeSpent = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc);
+                this.CurrentGame.CheckpointTimeSpent = DateTime.UtcNow;
                 TimerOnTick(_gameTimer, null);
                 _gameTimer.Start();
             }
@@ -369,7 +369,7 @@ namespace braleTo.QuestionAction.Controllers
         {
             try
             {
-                var now = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc);
+                var now = DateTime.UtcNow;
                 this.CurrentGame.TimeSpentPlaying = this.CurrentGame.TimeSpentPlaying.Add(now.Subtract(this.CurrentGame.CheckpointTimeSpent));
                 this.CurrentGame.CheckpointTimeSpent = now;
 

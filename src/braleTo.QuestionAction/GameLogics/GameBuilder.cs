@@ -83,7 +83,7 @@ namespace braleTo.QuestionAction.GameLogics
 
 		    if (newGameDetails.GameType== GameType.PointsWithTimeLimit)
             {
-                newGameDetails.CheckpointTimeSpent = DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc);
+                newGameDetails.CheckpointTimeSpent = DateTime.UtcNow;
             }
 
             return newGameDetails;
