@@ -380,6 +380,7 @@ namespace Torranor.Ad
             
             if (!ValidateParameters(appId, adType)) return;
 
+            Microsoft.Phone.Shell.PhoneApplicationService.Current.Closing -= Current_Closing;
             Microsoft.Phone.Shell.PhoneApplicationService.Current.Closing += new EventHandler<Microsoft.Phone.Shell.ClosingEventArgs>(Current_Closing);
 
             if (adType == TorranorAd.IaAdType.IaAdType_Interstitial)

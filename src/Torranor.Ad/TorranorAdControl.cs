@@ -1439,14 +1439,14 @@ namespace Torranor.Ad
                 if (optionalParams.ContainsKey(TorranorAd.IaOptionalParams.Key_Keywords))
                 {
                     if (optionalParams.TryGetValue(TorranorAd.IaOptionalParams.Key_Keywords, out optionalParam) && optionalParam.Length > 0)
-                        paramsStr += "&k=" + optionalParam;
+                        paramsStr += "&k=" + Uri.EscapeDataString(optionalParam);
                 }
 
                 // Location string
                 if (optionalParams.ContainsKey(TorranorAd.IaOptionalParams.Key_Location))
                 {
                     if (optionalParams.TryGetValue(TorranorAd.IaOptionalParams.Key_Location, out optionalParam) && optionalParam.Length > 0)
-                        paramsStr += "&l=" + optionalParam;
+                        paramsStr += "&l=" + Uri.EscapeDataString(optionalParam);
                 }
 
                 // Required width

@@ -307,7 +307,7 @@ namespace Torranor.Ad
                     {
                         // sms
                         SmsComposeTask smsTask = new SmsComposeTask();
-                        smsTask.To = url.Substring(url.IndexOf(':') + 1);
+                        smsTask.To = url.Substring(url.IndexOf(':') + 1).Split('?')[0];
                         smsTask.Show();
                         try
                         {
@@ -323,7 +323,7 @@ namespace Torranor.Ad
                     {
                         // mail
                         EmailComposeTask mailTask = new EmailComposeTask();
-                        mailTask.To = url.Substring(url.IndexOf(':') + 1);
+                        mailTask.To = url.Substring(url.IndexOf(':') + 1).Split('?')[0];
                         mailTask.Show();
                         goBackAgain = true;
                         return true;
@@ -379,7 +379,7 @@ namespace Torranor.Ad
                     "\t\t(hrefObj.href.substring(0,7) == 'mailto:') ||"+
                     "\t\t(hrefObj.href.substring(0,5) == 'zune:'))"+
                     " {"+
-                    "\t\toldOnClick = hrefObj.onclick;"+
+                    "\t\tvar oldOnClick = hrefObj.onclick;"+
                     "\t\threfObj.onclick=function(){"+
                     "\t\t\twindow.external.notify(hrefObj.href);"+
                     "\t\t\tif (oldOnClick)"+
