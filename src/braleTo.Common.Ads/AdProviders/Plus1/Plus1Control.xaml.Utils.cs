@@ -35,7 +35,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                              try
                                              {
                                                  var reqs = (HttpWebRequest)r.AsyncState;
-                                                 var res = (HttpWebResponse)reqs.EndGetResponse(r);
+                                                 using var res = (HttpWebResponse)reqs.EndGetResponse(r);
                                                  if (res.StatusCode == HttpStatusCode.OK)
                                                  {
                                                      if (!Cookies.Any() && res.Cookies != null && res.Cookies.Count > 0)

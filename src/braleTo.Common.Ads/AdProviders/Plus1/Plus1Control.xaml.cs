@@ -48,6 +48,10 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                                       Interval = TimeSpan.FromSeconds(5)
                                                   };
 
+        private EventHandler _timerTick;
+        private EventHandler<System.Windows.Input.GestureEventArgs> _layoutRootTap;
+        private EventHandler<System.Windows.Input.GestureEventArgs> _imageTap;
+
         public event EventHandler OnNoAdToShow;
         public event EventHandler AdLoaded;
         public event EventHandler<AdClickedEventArgs> BeforeClicked;
@@ -74,7 +78,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
             try
             {
                 _timer.Stop();
-                _timer.Tick -= null;
+                _timer.Tick -= _timerTick;
                 if (_lastRequest != null)
                 {
                     _lastRequest.Abort();
@@ -100,7 +104,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                         var base64Id = Convert.ToBase64String((byte[])uniqueId);
                         if (!string.IsNullOrEmpty(base64Id))
                         {
-                            finalUri = string.Format("{0}{1}", finalUri, "&login=" + base64Id);
+                            finalUri = string.Format("{0}{1}", finalUri, "&login=" + Uri.EscapeDataString(base64Id));
                         }
                     }
                 }
@@ -148,8 +152,8 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                                                                                                     {
                                                                                                                         link = linkElement.Value;
                                                                                                                         CurrentAction = () => GotoAd(link);
-                                                                                                                        LayoutRoot.Tap -= null;
-                                                                                                                        LayoutRoot.Tap += (element, args) => GotoAd(link);
+                                                                                                                        LayoutRoot.Tap -= _layoutRootTap;
+                                                                                                                        LayoutRoot.Tap += _layoutRootTap = (element, args) => GotoAd(link);
                                                                                                                     }
 
                                                                                                                     if (imageElement != null)
@@ -160,8 +164,8 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
                                                                                                                     if (!string.IsNullOrEmpty(imageUri))
                                                                                                                     {
                                                                                                                         Image.Source = new BitmapImage(new Uri(imageUri));
-                                                                                                                        Image.Tap -= null;
-                                                                                                                        Image.Tap += (element, args) => GotoAd(link);
+                                                                                                                        Image.Tap -= _imageTap;
+                                                                                                                        Image.Tap += _imageTap = (element, args) => GotoAd(link);
                                                                                                                     }
 
                                                                                                                     if (string.IsNullOrEmpty(title) && string.IsNullOrEmpty(content) && !string.IsNullOrEmpty(imageUri))
@@ -178,7 +182,7 @@ namespace braleTo.Common.Ads.AdProviders.Plus1
 
                                                                                                                     if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(imageUri))
                                                                                                                     {
-                                                                                                                        _timer.Tick += (timer, args) =>
+                                                                                                                        _timer.Tick += _timerTick = (timer, args) =>
                                                                                                                                        {
                                                                                                                                            Deployment.Current.Dispatcher.BeginInvoke(() =>
                                                                                                                                                                                      {
