@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
@@ -141,8 +142,8 @@ namespace Begun.Ads.WindowsPhone7
                 {
                     return;
                 }
-                vars.Add("lat", value.Value.Latitude.ToString());
-                vars.Add("lon", value.Value.Longitude.ToString());
+                vars.Add("lat", value.Value.Latitude.ToString(CultureInfo.InvariantCulture));
+                vars.Add("lon", value.Value.Longitude.ToString(CultureInfo.InvariantCulture));
 
                 call("setAdditionalParams", vars);
             }
