@@ -94,7 +94,7 @@ namespace braleTo.Common.Ads.Core
                                    {
                                        try
                                        {
-                                           if (args.Error != null && !string.IsNullOrEmpty(args.Result))
+                                           if (args.Error != null || string.IsNullOrEmpty(args.Result))
                                            {
                                                result.HasError = true;
                                            }

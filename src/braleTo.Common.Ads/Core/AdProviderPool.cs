@@ -255,6 +255,7 @@ namespace braleTo.Common.Ads.Core
                         }
                         catch
                         {
+                            noAdToShowDelegate(currentAdProvider, EventArgs.Empty);
                         }
                     });
 
@@ -306,6 +307,16 @@ namespace braleTo.Common.Ads.Core
                         {
                             ClearInvisibleShit(adControl);
 
+                            if (shownAdProviders.Contains(currentAdProvider.Code))
+                            {
+                                // every provider has been tried: the next rotation tries again
+                                if (_rotateAds)
+                                {
+                                    StartTimer();
+                                }
+                                return;
+                            }
+
                             shownAdProviders.Add(currentAdProvider.Code);
                             Handle(shownAdProviders, GetProviderStrategy.Next);
                         }
@@ -342,6 +353,7 @@ namespace braleTo.Common.Ads.Core
                         }
                         catch
                         {
+                            noAdToShowDelegate(currentAdProvider, EventArgs.Empty);
                         }
                     });
 
